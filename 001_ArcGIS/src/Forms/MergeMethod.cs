@@ -1,0 +1,10 @@
+namespace ArcGIS.Forms
+{
+    enum MergeMethod
+    {
+        CreateNewSelection,
+        AddToCurrentSelection,
+        RemoveFromcurrentSelection,
+        SelectFromCurrentSelection,
+    }
+}
