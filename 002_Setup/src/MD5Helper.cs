@@ -98,4 +98,13 @@ namespace Setup
         [XmlElement("MD5")]
         public List<FileMD5Info> FileMD5List;
     }
+
+    public class FileMD5Info
+    {
+        [XmlAttribute("file")]
+        public string FileName { get; set; }
+
+        [XmlText]
+        public string MD5 { get; set; }
+    }
 }

@@ -1,5 +1,5 @@
 using Microsoft.Win32;
-using SetupHelper;
+using static Setup.SetupHelper;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -135,7 +135,7 @@ namespace Setup
                 {
                     switch (key.Behavior.GetValueOrDefault())
                     {
-                        case KeyBehavior.Read:
+                        case KeyBehavior.Find:
                             {
                                 // regRootKeyEntry is replaced by the base key for this key's own
                                 // path, and that base key is used for its items and children.
@@ -143,7 +143,7 @@ namespace Setup
                                 break;
                             }
                         case KeyBehavior.Create:
-                        case KeyBehavior.Add:
+                        case KeyBehavior.CreatePermanently:
                             {
                                 exist = IsRegExists(szPath, true, out regRootKeyEntry);
                                 if (exist == true)
