@@ -18,7 +18,7 @@ namespace Setup
         [XmlAttribute("behavior")]
         public string BehaviorString { get; set; }
 
-        [XmlText]
+        [XmlAttribute("text")]
         public string Text { get; set; }
 
         [XmlIgnore]
