@@ -1,9 +1,9 @@
 using ArcGIS.UserControls;
 using CADFramework;
-using CADFramework.Contracts;
 using CADFramework.Common;
 using Gssoft.Gscad.Geometry;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Gssoft.Gscad.Colors;
 using Gssoft.Gscad.ApplicationServices;
@@ -91,6 +91,28 @@ namespace ArcGIS.Common
                 bBox = bbox;
                 return true;
             }
+        }
+
+        /// <summary>
+        /// The numbers (CVPORT values) of the drawing's tiled viewports, the "*Active" records of
+        /// the viewport table.
+        /// </summary>
+        public static List<int> GetAllViewportNumber()
+        {
+            List<int> vpNumList = new List<int>();
+            using (var trans = Cad.StartTransaction)
+            {
+                var vpTable = trans.GetObject(Cad.Database.ViewportTableId, OpenMode.ForRead) as ViewportTable;
+                foreach (ObjectId vpId in vpTable)
+                {
+                    var vpRecord = trans.GetObject(vpId, OpenMode.ForRead) as ViewportTableRecord;
+                    if (vpRecord.Name == "*Active")
+                    {
+                        vpNumList.Add(vpRecord.Number);
+                    }
+                }
+            }
+            return vpNumList;
         }
 
         public static int[] GetImgPropFromBounding(CADFramework.Common.BoundingBox bBox)

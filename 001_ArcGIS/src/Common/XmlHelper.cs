@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 
 namespace ArcGIS.Common
 {
-    public class XmlHelper
+    public static class XmlHelper
     {
         public static T Xml2Object<T>(string xmlPath) where T : class
         {
@@ -24,7 +24,7 @@ namespace ArcGIS.Common
             }
         }
 
-        public static T Xml2Object<T>(System.IO.Stream xmlStream) where T : class
+        public static T Xml2Object<T>(this System.IO.Stream xmlStream) where T : class
         {
             try
             {

@@ -1,4 +1,3 @@
-using ArcGIS.ArcGISConfiguration;
 using ArcGIS.CoordinateSystem;
 using CADFramework;
 using Gssoft.Gscad.ApplicationServices;

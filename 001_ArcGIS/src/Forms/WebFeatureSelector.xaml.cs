@@ -1,4 +1,3 @@
-using ArcGIS.CmdSysteml;
 using ArcGIS.Common;
 using ArcGIS.WebFeature;
 using CADFramework;
@@ -151,7 +150,7 @@ namespace ArcGIS.Forms
                 MessageBox.Show(RxEntryPoint<ArcGISLocalSetting>.L("No entities found"));
                 return;
             }
-            var objIdArr = attrDt.GetSelObjIds(filteredData);
+            var objIdArr = AttributesTable.GetSelObjIds(filteredData);
             if (objIdArr == null)
                 return;
             SelectionSet selSet = null;
@@ -251,7 +250,7 @@ namespace ArcGIS.Forms
                         // Ids that do not open as an Entity add nothing to the extents.
                         if (tr.GetObject(id, OpenMode.ForRead) is Entity ent && !ent.IsNull)
                         {
-                            extents.AddExtents(ent.GetGeExtents());
+                            extents.AddExtents(ent.GeometricExtents);
                         }
                     }
 
@@ -276,13 +275,13 @@ namespace ArcGIS.Forms
             List<ObjectId> selObjIdList;
             if (string.IsNullOrEmpty(layerName))
             {
-                selObjIdList = attrDt.Rows.GetSelObjIds();
+                selObjIdList = AttributesTable.GetSelObjIds(attrDt.Rows);
             }
             else
             {
                 // Single quotes are doubled for the DataTable literal. For example, A'B becomes
                 // 'A''B'.
-                selObjIdList = attrDt.Select($"layer = '{layerName.Replace("'", "''")}'").GetSelObjIds();
+                selObjIdList = AttributesTable.GetSelObjIds(attrDt.Select($"layer = '{layerName.Replace("'", "''")}'"));
             }
             SelectObjects(selObjIdList.ToArray());
         }

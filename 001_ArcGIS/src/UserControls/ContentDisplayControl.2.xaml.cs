@@ -1,5 +1,6 @@
 using ArcGIS.Common;
 using ArcGIS.Forms;
+using ArcGIS.Prop;
 using ArcGIS.WebFeature;
 using ArcGIS.WorldMapImage;
 using CADFramework;

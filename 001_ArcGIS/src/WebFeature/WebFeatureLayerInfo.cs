@@ -1,6 +1,5 @@
 namespace ArcGIS.WebFeature
 {
-    using ArcGIS.DBModel;
     using System.Collections.Generic;
 
     /// <summary>

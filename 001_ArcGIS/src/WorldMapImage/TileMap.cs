@@ -4,7 +4,6 @@ namespace ArcGIS.WorldMapImage
     using ArcGIS.CoordinateSystem;
     using ArcGIS.TransientHelper;
     using CADFramework;
-    using CADFramework.Cad;
     using CADFramework.Common;
     using Gssoft.Gscad.EditorInput;
     using Newtonsoft.Json;
