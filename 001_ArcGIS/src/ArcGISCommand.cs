@@ -126,6 +126,19 @@ namespace ArcGIS
             });
         }
 
+        [CommandMethod("ESRI_Locate")]
+        public void ShowLocationPalette()
+        {
+            RunCommand(() =>
+            {
+                if (ContentPalette == null)
+                    return 0;
+                ContentPalette.Visible = true;
+                ContentPalette.ShowLocationControl();
+                return 1;
+            });
+        }
+
         [CommandMethod("ESRI_IdentifyFeatures", CommandFlags.UsePickSet)]
         public void ESRI_IdentifyFeatures()
         {
