@@ -141,8 +141,9 @@ namespace Gssoft.Gscad.ApplicationServices
         public Document Open(string fileName)
         {
             fileName = Path.GetFullPath(fileName);
-            var db = new Database(!File.Exists(fileName), false) { Filename = fileName };
-            if (File.Exists(fileName))
+            bool bExists = File.Exists(fileName);
+            var db = new Database(!bExists, false) { Filename = fileName };
+            if (bExists)
                 db.ReadDwgFile(fileName, FileOpenMode.OpenForReadAndAllShare, false, null);
             var doc = new Document(db);
             m_Documents.Add(doc);

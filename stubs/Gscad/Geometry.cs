@@ -64,16 +64,15 @@ namespace Gssoft.Gscad.Geometry
 
 namespace Gssoft.Gscad.Colors
 {
+    /// <summary>
+    /// What the plug-in sets as a layer's colour; nothing reads it back.
+    /// </summary>
     [Serializable]
     public class Color
     {
-        public byte Red { get; private set; }
-        public byte Green { get; private set; }
-        public byte Blue { get; private set; }
-
         public static Color FromRgb(byte red, byte green, byte blue)
         {
-            return new Color { Red = red, Green = green, Blue = blue };
+            return new Color();
         }
     }
 }
@@ -81,19 +80,12 @@ namespace Gssoft.Gscad.Colors
 namespace Gssoft.Gscad.GraphicsInterface
 {
     /// <summary>
-    /// Pixels in BGRA order, bottom row first; the buffer belongs to the caller.
+    /// Pixels in BGRA order, bottom row first; the buffer belongs to the caller. Nothing draws it.
     /// </summary>
     public class ImageBGRA32
     {
         public ImageBGRA32(uint width, uint height, IntPtr pixels)
         {
-            Width = width;
-            Height = height;
-            Pixels = pixels;
         }
-
-        public uint Width { get; }
-        public uint Height { get; }
-        public IntPtr Pixels { get; }
     }
 }

@@ -26,8 +26,6 @@ namespace Gssoft.Gscad.Windows
         public PaletteSetStyles Style { get; set; }
         public Size MinimumSize { get; set; }
         public bool Visible { get; set; }
-        public int Count => m_Tabs.Count;
-        public int ActiveTab { get; private set; }
 
         public void Add(string name, Control control)
         {
@@ -38,7 +36,6 @@ namespace Gssoft.Gscad.Windows
         {
             if (index < 0 || index >= m_Tabs.Count)
                 throw new ArgumentOutOfRangeException(nameof(index));
-            ActiveTab = index;
         }
     }
 }
