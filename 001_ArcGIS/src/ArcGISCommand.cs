@@ -263,12 +263,14 @@ namespace ArcGIS
                 using (Transaction trans = db.TransactionManager.StartTransaction())
                 {
                     Dictionary<string, WebFeatureLayerInfo> webFeatureList = new Dictionary<string, WebFeatureLayerInfo>();
-                    ArcGISInfoDic[CadDocument.FullPath].WebFeatureLayers.Values.ToList().ForEach(webFeature =>
+                    // Every layer of one service carries the same ConnectionURL and each call adds all
+                    // of that service's layers, so it is called once per distinct url.
+                    ArcGISInfoDic[CadDocument.FullPath].WebFeatureLayers.Values.Select(webFeature => webFeature.ConnectionURL).Distinct().ToList().ForEach(szConnectionURL =>
                     {
                         // ConnectionURL is stored as the service url plus "/0", so dropping the
                         // last two characters gives back the service url. For example
                         // "…/FeatureServer/0" becomes "…/FeatureServer".
-                        AddWebFeatureLayer(webFeature.ConnectionURL.Remove(webFeature.ConnectionURL.Length - 2), trans, ref webFeatureList, false, db, coordinateSelector.OutputCrdn);
+                        AddWebFeatureLayer(szConnectionURL.Remove(szConnectionURL.Length - 2), trans, ref webFeatureList, false, db, coordinateSelector.OutputCrdn);
                     });
 
                     JsonMapLayerSettings jsonMapDetail = new JsonMapLayerSettings();
@@ -629,6 +631,9 @@ namespace ArcGIS
             m_Timer.Interval = new TimeSpan(0, 0, 1); //调用间隔：1秒
             m_Timer.Tick += M_Timer_Tick;
 
+            // The drawing open when the plug-in loads gets its saved GIS data back, as drawings opened
+            // later do in M_docReactor_OnDocumentCreated.
+            DetectArcGISDictionary();
         }
 
         public override void Terminate()
@@ -728,6 +733,7 @@ namespace ArcGIS
             ContentPalette?.ClearContentPalette();
             ContentPalette?.UpdateWorldImageLayer(ArcGISInfoDic[szFileName].WorldMapLayers);
             ContentPalette?.UpdateWebFeatureLayers(ArcGISInfoDic[szFileName].WebFeatureLayers.Values.ToList());
+            ContentPalette?.UpdateDocumentFeatureLayers(ArcGISInfoDic[szFileName].DocumentFeatureLayers.Values.ToList());
         }
 
         private void M_docReactor_OnDocumentBeginSave(string szFileName)

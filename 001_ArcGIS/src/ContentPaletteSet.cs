@@ -16,6 +16,7 @@ namespace ArcGIS
     {
         public FormContainer control = new FormContainer();
         public LocationFormContainer locationCtrl = new LocationFormContainer();
+        private bool m_bLocationAdded = false;
 
         public ContentPaletteSet(string name, string szGuid) : base(name, new Guid(szGuid))
         {
@@ -32,12 +33,14 @@ namespace ArcGIS
         }
 
         /// <summary>
-        /// Adds the "Locate" tab and shows it; Activate(1) assumes it lands at index 1, after
-        /// "Content".
+        /// Adds the "Locate" tab the first time and shows it; Activate(1) assumes it lands at index
+        /// 1, after "Content".
         /// </summary>
         public void ShowLocationControl()
         {
-            base.Add("Locate", this.locationCtrl);
+            if (!m_bLocationAdded)
+                base.Add("Locate", this.locationCtrl);
+            m_bLocationAdded = true;
             base.Activate(1);
         }
 

@@ -101,6 +101,30 @@ namespace ArcGIS.Tests
         }
 
         [Fact]
+        public void DocReactorStillRelaysTheActiveDrawingAfterABackgroundOneIsClosed()
+        {
+            var events = new List<string>();
+            var reactor = new DocReactor();
+            reactor.OnDocumentCreated += szName => { };
+            reactor.OnDocumentActivated += szName => { };
+            reactor.OnDocumentDestroyed += szName => { };
+            reactor.OnCommandEnded += szName => { };
+            reactor.OnDocumentBeginSave += szName => events.Add("save " + szName);
+            reactor.OnViewChanged += szName => events.Add("view " + szName);
+            string szActivePath = m_Doc.Name;
+            string szSavedPath = NewDrawingPath();
+
+            var background = Application.DocumentManager.Open(NewDrawingPath());
+            Application.DocumentManager.MdiActiveDocument = m_Doc;
+            background.CloseAndDiscard();
+            m_Doc.Editor.SetCurrentView(m_Doc.Editor.GetCurrentView());
+            m_Doc.Database.SaveAs(szSavedPath, DwgVersion.Newest);
+            File.Delete(szSavedPath);
+
+            Assert.Equal(new[] { "view " + szActivePath, "save " + szSavedPath }, events);
+        }
+
+        [Fact]
         public void TransientImageAreaDrawsAndErasesThroughRxUtils()
         {
             var area = new TransientImageArea();

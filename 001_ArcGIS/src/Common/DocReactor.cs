@@ -63,18 +63,18 @@ namespace ArcGIS.Common
         {
             OnDocumentCreated(e.Document.Name);
 
-            // Per-document handlers are attached to whichever document is current when
-            // DocumentCreated fires.
-            Application.DocumentManager.CurrentDocument.Database.BeginSave +=
+            // Per-document handlers are attached to the created document, and detached from the
+            // destroyed one.
+            e.Document.Database.BeginSave +=
                 new DatabaseIOEventHandler(Reactor_DatabaseBeginSave);
 
-            Application.DocumentManager.CurrentDocument.ViewChanged +=
+            e.Document.ViewChanged +=
                 new EventHandler(Reactor_ViewChanged);
 
-            Application.DocumentManager.CurrentDocument.CommandEnded +=
+            e.Document.CommandEnded +=
                 new CommandEventHandler(Reactor_CommandEnded);
 
-            Application.DocumentManager.CurrentDocument.Database.ObjectModified +=
+            e.Document.Database.ObjectModified +=
                 new ObjectEventHandler(Reactor_ObjectModified);
         }
 
@@ -84,13 +84,13 @@ namespace ArcGIS.Common
             // because delegate equality compares target and method.
             OnDocumentDestroyed(e.Document.Name);
 
-            Application.DocumentManager.CurrentDocument.Database.BeginSave -=
+            e.Document.Database.BeginSave -=
                new DatabaseIOEventHandler(Reactor_DatabaseBeginSave);
 
-            Application.DocumentManager.CurrentDocument.ViewChanged -=
+            e.Document.ViewChanged -=
                 new EventHandler(Reactor_ViewChanged);
 
-            Application.DocumentManager.CurrentDocument.CommandEnded -=
+            e.Document.CommandEnded -=
                 new CommandEventHandler(Reactor_CommandEnded);
         }
 
