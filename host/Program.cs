@@ -1,9 +1,11 @@
 // The example host: does the CAD program's part, and no more, on the CAD program's stand-in (stubs/Gscad).
 // It opens a drawing, starts the plug-in as the CAD program does and runs the commands named on its command
-// line; the points a command asks for follow its name, e.g.
-//   Host.exe ESRI_Content ESRI_SelectCoordinateSystem ESRI_SetProjectAreaFromArea 0,0 1000,800
-// What the plug-in writes on the CAD console is printed on this program's console.
+// line, SAVE among them; the points a command asks for follow its name, e.g.
+//   Host.exe ESRI_Content ESRI_SelectCoordinateSystem ESRI_SetProjectAreaFromArea 0,0 1000,800 SAVE
+// What the plug-in writes on the CAD console is printed on this program's console. While the palette's window
+// is open, the message loop runs; closing the window ends the run.
 using ArcGIS;
+using Gssoft.Gscad.DatabaseServices;
 using Gssoft.Gscad.Geometry;
 using Gssoft.Gscad.Runtime;
 using System;
@@ -33,15 +35,34 @@ namespace Host
                 }
                 var method = typeof(ArcGISCommand).GetMethods().FirstOrDefault(m =>
                     m.GetCustomAttribute<CommandMethodAttribute>()?.GlobalName.Equals(szName, StringComparison.OrdinalIgnoreCase) == true);
-                if (method == null)
+                string szGlobalName = method?.GetCustomAttribute<CommandMethodAttribute>().GlobalName;
+                Action command = () => method.Invoke(cmd, null);
+                // SAVE is the CAD program's own command: it saves the open drawing under its name.
+                if (szName.Equals("SAVE", StringComparison.OrdinalIgnoreCase))
+                {
+                    szGlobalName = "SAVE";
+                    command = () => doc.Database.SaveAs(doc.Name, DwgVersion.Newest);
+                }
+                if (szGlobalName == null)
                 {
                     doc.Editor.WriteMessage($"Unknown command: {szName}\n");
                     continue;
                 }
                 doc.Editor.WriteMessage($"Command: {szName}\n");
-                doc.ExecuteCommand(method.GetCustomAttribute<CommandMethodAttribute>().GlobalName, () => method.Invoke(cmd, null));
+                doc.ExecuteCommand(szGlobalName, command);
                 // Points the command did not ask for are not handed to the next one.
                 doc.Editor.Input.Clear();
+            }
+            // As in the CAD program, the message loop carries the map downloads' continuations, the redraw
+            // timer and the modeless windows; here it runs while the palette's window is open.
+            if (ArcGISCommand.ContentPalette?.Visible == true)
+            {
+                System.Windows.Forms.Application.Idle += (sender, e) =>
+                {
+                    if (!ArcGISCommand.ContentPalette.Visible)
+                        System.Windows.Forms.Application.ExitThread();
+                };
+                System.Windows.Forms.Application.Run();
             }
             doc.CloseAndDiscard();
             cmd.Terminate();
