@@ -233,8 +233,10 @@ namespace Setup
 
         private bool? ShowMessage(ENUM_Translate eMsg, ENUM_MSGBUTTON eButtonType = ENUM_MSGBUTTON.OK, ENUM_ICONTYPE eIconType = ENUM_ICONTYPE.ERROR)
         {
+            // The icon only picks the title: iMessageBox's icon tab holds no buttons, so a box shown with
+            // an icon could be neither answered nor closed.
             string szTitle = eIconType == ENUM_ICONTYPE.ERROR ? m_trans.L(ENUM_Translate.UI_Error) : Title;
-            return iMessageBox.Show(this, m_trans, m_trans.L(eMsg), szTitle, eButtonType, eIconType);
+            return iMessageBox.Show(this, m_trans, m_trans.L(eMsg), szTitle, eButtonType);
         }
 
         private SetupInfor ReadSetupXml(string szXmlName)
