@@ -370,7 +370,7 @@ namespace ArcGIS
             if (!ArcGISInfoDic.Keys.Contains(CadDocument.FullPath))
                 return 0;
 
-            if (ArcGISInfoDic[CadDocument.FullPath].ProjectArea == null)
+            if (ArcGISInfoDic[CadDocument.FullPath].CoordinateSystem == null)
             {
                 CadConsole.WriteLine(L("Please set a coordinate system before generate project area.") + "\n");
                 return 0;
@@ -523,11 +523,14 @@ namespace ArcGIS
 
             // The desktop window is captured, and CutPicture then crops it to the picked box.
             System.Drawing.Bitmap bitMap = System.Drawing.Image.FromHbitmap(bmp);
-            CommonHelper.DeleteDC(hdc);
+            CommonHelper.ReleaseDC(hwnd, hdc);
             CommonHelper.DeleteDC(memdc);
+            CommonHelper.DeleteObject(bmp);
             
             CommonHelper.CutPicture(bitMap, bBox, out scaledImage);
+            bitMap.Dispose();
             scaledImage.Save(imgFilePath, System.Drawing.Imaging.ImageFormat.Jpeg);
+            scaledImage.Dispose();
 
             if (!CadHelper.InsertRasterImage(imgFilePath, bBox.Pt3dLB,
                 Convert.ToInt32(bBox.Width), Convert.ToInt32(bBox.Height)))
@@ -1509,6 +1512,7 @@ namespace ArcGIS
                 namedDbDic = TopTrans.GetObject(dbExternal.NamedObjectsDictionaryId, OpenMode.ForWrite) as DBDictionary;
             }
 
+            bool bSaved = true;
             DBDictionary webFeaturesDic = new DBDictionary();
             // Hard ownership makes the layer records owned by this dictionary, so replacing the
             // ESRI_WEBFEATURELAYERS entry on each save drops the whole previous subtree with it.
@@ -1619,10 +1623,11 @@ namespace ArcGIS
                     }
                     catch (Exception e)
                     {
+                        bSaved = false;
                     }
                 });
             }
-            return true;
+            return bSaved;
         }
 
         private static void ProcessPropertyData(PropertyInfo propty, object obj, out Xrecord xRec)
@@ -1872,6 +1877,7 @@ namespace ArcGIS
                 string.Format("{0},{1},{2}",imgPixelProp[0], imgPixelProp[1],dpi.DpiX),
                 "false","all",szCoordinate,"json"
             });
+            dpi.Dispose();
             #endregion
             NetHelper.HttpRequestParameters mapIdentify = new NetHelper.HttpRequestParameters(null, NetHelper.HttpRequestMethod.GET);
             try
@@ -1928,578 +1934,582 @@ namespace ArcGIS
             bool bRequestToken = false, Database dbExternal = null, XmlCoordinateSystem xmlCrdn = null)
         {
             // Undo recording is turned off while features are imported, so the import cannot be
-            // undone piece by piece. The early returns below leave it turned off.
+            // undone piece by piece. It is turned on again however the method ends.
             Cad.Database.DisableUndoRecording(true);
-
-            NetHelper.HttpRequestParameters featureLayersRequest =
-                new NetHelper.HttpRequestParameters(null, NetHelper.HttpRequestMethod.GET);
-            if (bRequestToken)
+            try
             {
-                featureLayersRequest.Uri = NetHelper.RequestDict[NetHelper.RequestType.kRequestWebFeatureWithToken](new string[]
+                NetHelper.HttpRequestParameters featureLayersRequest =
+                    new NetHelper.HttpRequestParameters(null, NetHelper.HttpRequestMethod.GET);
+                if (bRequestToken)
                 {
-                    szFeatureUri, localSetting.AuthorizeInfo.AccessToken
-                });
-            }
-            else
-            {
-                featureLayersRequest.Uri = NetHelper.RequestDict[NetHelper.RequestType.kRequestWebFeature](new string[]
-                {
-                    szFeatureUri
-                });
-            }
-
-            NetHelper.HttpResponseResult httpRslt;
-            NetHelper.WebRequestInvoke(featureLayersRequest, out httpRslt);
-            if (httpRslt.StatusCode != System.Net.HttpStatusCode.OK)
-            {
-                if (dbExternal == null)
-                {
-                    CadConsole.WriteLine(L("Request web feature failed, please retry later.") + "\n");
-                }
-                return;
-            }
-            #region Response Error Process
-            BoundingBox geoExtent;
-            var rquestError = JsonConvert.DeserializeObject<NetHelper.AuthorizeError>(httpRslt.Body);
-            // Errors 498 and 499 are both followed by one retry with a token, after the token is
-            // refreshed or the user logs in. A cancelled login or a failed refresh ends the
-            // import.
-            if (rquestError.ErrorDetails!=null)
-            {
-                switch (rquestError.ErrorDetails.Code)
-                {
-                    case 498://token过期
-                        var requestTime = Convert.ToDateTime(localSetting.AuthorizeInfo.RequestTime);
-                        //此处多算或少算一部分请求耗时
-                        if ((requestTime.AddSeconds(localSetting.AuthorizeInfo.RefreshTokenExpiresIn)) > System.DateTime.Now)
-                        {
-                            if (!RefreshToken())
-                                return;
-                        }
-                        else
-                        {
-                            var loginView = new Login
-                            {
-                                ShowInTaskbar = false,
-                            };
-                            System.Windows.Interop.WindowInteropHelper windowInteropHelper =
-                                new System.Windows.Interop.WindowInteropHelper(loginView);
-                            windowInteropHelper.Owner = Application.MainWindow.Handle;
-                            if (loginView.ShowDialog() != true)
-                                return;
-                        }
-                     
-                        AddWebFeatureLayer(szFeatureUri, TopTrans,
-                        ref webFeatureLayers, true, dbExternal, xmlCrdn);
-                        return;
-                    case 499://token不存在
-                        if (localSetting.AuthorizeInfo == null ||
-                            string.IsNullOrEmpty(localSetting.AuthorizeInfo.AccessToken) ||
-                            string.IsNullOrEmpty(localSetting.AuthorizeInfo.RefreshToken))
-                        {
-                            //没有登录账号
-                       
-                            var loginView = new Login
-                            {
-                                ShowInTaskbar = false,
-                            };
-                            System.Windows.Interop.WindowInteropHelper windowInteropHelper =
-                                new System.Windows.Interop.WindowInteropHelper(loginView);
-                            windowInteropHelper.Owner = Application.MainWindow.Handle;
-                            if (loginView.ShowDialog() != true)
-                                return;
-                        }
-                        AddWebFeatureLayer(szFeatureUri, TopTrans,
-                        ref webFeatureLayers, true, dbExternal, xmlCrdn);
-                        return;
-                    default:
-                        break;
-                }
-            }
-            #endregion
-
-            var resultLayerInfo = JsonConvert.DeserializeObject<FeatureLayerLayerInfo>(httpRslt.Body);
-            if (resultLayerInfo == null || resultLayerInfo.LayerList == null || resultLayerInfo.LayerList.Count == 0)
-            {
-                return;
-            }
-
-            if (dbExternal == null)
-            {
-                if (ArcGISInfoDic[CadDocument.FullPath].CoordinateSystem == null)
-                {
-                    ArcGISInfoDic[CadDocument.FullPath].CoordinateSystem =
-                        ProjectedCoordinate.Find(crdn => { return crdn.WKID == resultLayerInfo.SpatialReference.LatestWkid; });
-                }
-                if (ArcGISInfoDic[CadDocument.FullPath].CoordinateSystem.WKID ==
-                    resultLayerInfo.SpatialReference.LatestWkid)
-                {
-                    geoExtent = new BoundingBox
+                    featureLayersRequest.Uri = NetHelper.RequestDict[NetHelper.RequestType.kRequestWebFeatureWithToken](new string[]
                     {
-                        XMin = resultLayerInfo.FeatureFullExtent.XMin,
-                        YMin = resultLayerInfo.FeatureFullExtent.YMin,
-                        XMax = resultLayerInfo.FeatureFullExtent.XMax,
-                        YMax = resultLayerInfo.FeatureFullExtent.YMax
-                    };
+                        szFeatureUri, localSetting.AuthorizeInfo.AccessToken
+                    });
                 }
                 else
                 {
-                    // When the service spatial reference differs from the drawing, the service
-                    // extent cannot be used as-is, so the project area, or failing that the
-                    // coordinate system extent, is used instead.
-                    geoExtent = ArcGISInfoDic[CadDocument.FullPath].ProjectArea == null ?
-                        ArcGISInfoDic[CadDocument.FullPath].CoordinateSystem.XYExtent :
-                        ArcGISInfoDic[CadDocument.FullPath].ProjectArea.Bounding;
-                }
-                InitProjectAreaAndView(geoExtent);
-            }
-
-            foreach (FeatureLayerLayerInfo.Layer layer in resultLayerInfo.LayerList)
-            {
-                string szMainLayerName = string.Format("ESRI_{0}", layer.Name);
-                // Layers already present in the current drawing are skipped, so adding the same
-                // service twice does not duplicate them. Exports to an external database always
-                // fetch every layer.
-                if (dbExternal != null || !ArcGISInfoDic[CadDocument.FullPath].WebFeatureLayers.Keys.Contains(layer.Name))
-                {
-                    featureLayersRequest = new NetHelper.HttpRequestParameters(null, NetHelper.HttpRequestMethod.GET);
-                    if (bRequestToken)
-                        featureLayersRequest.Uri = NetHelper.RequestDict[NetHelper.RequestType.kQueryLayerByIdWithToken](new string[]
-                        {
-                    szFeatureUri, layer.Id.ToString(), localSetting.AuthorizeInfo.AccessToken
-                        });
-                    else
-                        featureLayersRequest.Uri = NetHelper.RequestDict[NetHelper.RequestType.kQueryLayerById](new string[]
-                        {
-                    szFeatureUri, layer.Id.ToString()
-                        });
-
-                    NetHelper.WebRequestInvoke(featureLayersRequest, out httpRslt);
-                    if (httpRslt.StatusCode != System.Net.HttpStatusCode.OK)
+                    featureLayersRequest.Uri = NetHelper.RequestDict[NetHelper.RequestType.kRequestWebFeature](new string[]
                     {
-                        if (dbExternal == null)
-                        {
-                            CadConsole.WriteLine(L("Request web feature failed, please retry later.") + "\n");
-                        }
-                        return;
-                    }
-                    var resultDrawingInfo = JsonConvert.DeserializeObject<FeatureLayerDrawingInfo>(httpRslt.Body);
-                    if (resultDrawingInfo.Extent == null || resultDrawingInfo.DrawingInfo == null ||
-                        resultDrawingInfo.GeometryType == null)
-                    {
-                        if (dbExternal == null)
-                        {
-                            CadConsole.WriteLine(L("Request web feature failed, please retry later.") + "\n");
-                        }
-                        return;
-                    }
-
-                    #region WebFeature..../Layer/query--Geometry
-
-                    string szForm = "";
-                    string queryTargetUrl = string.Format("{0}/{1}/query", szFeatureUri, layer.Id);
-                    QueryFeatureLayerEntity queryParam = new QueryFeatureLayerEntity();
-                    queryParam.F = "json";
-                    if (dbExternal == null)
-                    {
-                        if (ArcGISInfoDic[CadDocument.FullPath].ProjectArea != null)
-                        {
-                            queryParam.Geometry = string.Format("{0},{1},{2},{3}",
-                            ArcGISInfoDic[CadDocument.FullPath].ProjectArea.Bounding.XMin,
-                            ArcGISInfoDic[CadDocument.FullPath].ProjectArea.Bounding.YMin,
-                            ArcGISInfoDic[CadDocument.FullPath].ProjectArea.Bounding.XMax,
-                            ArcGISInfoDic[CadDocument.FullPath].ProjectArea.Bounding.YMax);
-                        }
-                        else
-                        {
-                            queryParam.Geometry = string.Format("{0},{1},{2},{3}",
-                            resultDrawingInfo.Extent.XMin, resultDrawingInfo.Extent.YMin,
-                            resultDrawingInfo.Extent.XMax, resultDrawingInfo.Extent.YMax);
-                        }
-                    }
-                    else
-                    {
-                        // An empty geometry for external exports means the query is not limited to
-                        // an envelope, so every feature is exported.
-                        queryParam.Geometry = "";
-                    }
-
-                    queryParam.GeometryType = QueryFeatureLayerEntity.eGeometryType.esriGeometryEnvelope.ToString();
-                    XmlCoordinateSystem currentCrdn = dbExternal == null ? 
-                        ArcGISInfoDic[CadDocument.FullPath].CoordinateSystem : xmlCrdn;
-                    queryParam.InSR = CoordinateHelper.GetJsonCoordiante(currentCrdn, true);
-                    queryParam.OutFields = "*";
-                    queryParam.OutSR = CoordinateHelper.GetJsonCoordiante(currentCrdn, true);
-                    queryParam.ReturnGeometry = true;
-                    queryParam.ReturnTrueCurves = true;
-                    queryParam.ReturnZ = true;
-                    queryParam.Where = HttpUtility.UrlEncode("1=1");
-                    if (bRequestToken)
-                    {
-                        queryParam.Token = localSetting.AuthorizeInfo.AccessToken;
-                    }
-
-                    var valuesPros = queryParam.GetType().GetProperties();
-                    foreach (var pro in valuesPros)
-                    {
-                        // Only properties that are not null are sent. Names are lower-cased into
-                        // form fields, for example "&f=json&outfields=*".
-                        if (pro.GetValue(queryParam, null) != null)
-                            szForm += string.Format("&{0}={1}",
-                                pro.Name.ToLower(), pro.GetValue(queryParam, null));
-                    }
-
-                    featureLayersRequest = new NetHelper.HttpRequestParameters(null, NetHelper.HttpRequestMethod.POST);
-                    featureLayersRequest.Uri = new Uri(queryTargetUrl);
-                    featureLayersRequest.Body = szForm;
-                    featureLayersRequest.Accept = "json";
-                    featureLayersRequest.ContentType = "application/x-www-form-urlencoded";
-                    NetHelper.WebRequestInvoke(featureLayersRequest, out httpRslt);
-                    if (httpRslt.StatusCode != System.Net.HttpStatusCode.OK)
-                    {
-                        return;
-                    }
-                    var resultEntity = JsonConvert.DeserializeObject<FeatureLayerEntity>(httpRslt.Body);
-                    if (resultEntity == null || resultEntity.Features == null)
-                    {
-                        if (dbExternal == null)
-                        {
-                            CadConsole.WriteLine(L("Request web feature failed, please retry later.") + "\n");
-                        }
-                        return;
-                    }
-
-                    if (resultEntity.Features.Count == 0)
-                    {
-                        if (dbExternal == null)
-                        {
-                            CadConsole.WriteLine(L("No features found within the project area. Try expanding your project area.") + "\n");
-                        }
-                        return;
-                    }
-                    #endregion
-
-                    BlockTableRecord blkTblRec = null;
-                    bool isMultiLayer = false;
-                    WebFeatureLayerInfo wflInfo = new WebFeatureLayerInfo();
-                    DBDictionary namedDbDic;
-                    if (dbExternal == null)
-                    {
-                        namedDbDic = TopTrans.GetObject(Cad.Database.NamedObjectsDictionaryId, OpenMode.ForWrite) as DBDictionary;
-                    }
-                    else
-                    {
-                        namedDbDic = TopTrans.GetObject(dbExternal.NamedObjectsDictionaryId, OpenMode.ForWrite) as DBDictionary;
-                    }
-
-                    LayerTable layerTbl;
-                    if (dbExternal == null)
-                    {
-                        layerTbl = TopTrans.GetObject(Cad.Database.LayerTableId, OpenMode.ForWrite) as LayerTable;
-                    }
-                    else 
-                    {
-                        layerTbl = TopTrans.GetObject(dbExternal.LayerTableId, OpenMode.ForWrite) as LayerTable;
-                    }
-                    LayerTableRecord mainLayerTblRec;
-                    // An existing layer is reused and locked again rather than recreated, so
-                    // imported entities are kept locked.
-                    if (!layerTbl.Has(szMainLayerName))
-                    {
-                        mainLayerTblRec = new LayerTableRecord
-                        {
-                            Name = szMainLayerName
-                        };
-                        if (resultDrawingInfo.DrawingInfo.Renderer.Type.ToLower() == FeatureLayerDrawingInfo.Renderer.RenderLayerType.simple.ToString().ToLower())
-                        {
-
-                            mainLayerTblRec.Color = Color.FromRgb(Convert.ToByte(resultDrawingInfo.DrawingInfo.Renderer.SimpleSymbol.Color[0])
-                                , Convert.ToByte(resultDrawingInfo.DrawingInfo.Renderer.SimpleSymbol.Color[1])
-                                , Convert.ToByte(resultDrawingInfo.DrawingInfo.Renderer.SimpleSymbol.Color[2]));
-                        }
-                        else
-                        {
-                            mainLayerTblRec.Color = Color.FromRgb(Convert.ToByte(255)
-                                                                , Convert.ToByte(255)
-                                                                , Convert.ToByte(255));
-                        }
-                        mainLayerTblRec.LineWeight = LineWeight.ByLineWeightDefault;
-                        mainLayerTblRec.IsLocked = true;//按层锁定
-                        layerTbl.Add(mainLayerTblRec);
-                        TopTrans.AddNewlyCreatedDBObject(mainLayerTblRec, true);
-                    }
-                    else
-                    {
-                        mainLayerTblRec = TopTrans.GetObject(layerTbl[szMainLayerName], OpenMode.ForWrite) as LayerTableRecord;
-                        mainLayerTblRec.IsLocked = true;//按层锁定
-                    }
-                    wflInfo.BlockName = szMainLayerName;
-                    wflInfo.CadLayerName = mainLayerTblRec.ObjectId;
-                    // Remove(Length - 2) in Entry_CoordinateTransform relies on this exact
-                    // two-character suffix being appended here.
-                    wflInfo.ConnectionURL = string.Format("{0}/0", szFeatureUri);
-                    resultEntity.Fields.ForEach(field =>
-                    {
-                        wflInfo.ESRI_ATTRIBUTES.Add(field.Name, "");
-                        if (string.IsNullOrEmpty(wflInfo.OID) && field.Type.EqualNoCase("esriFieldTypeOID"))
-                        {
-                            wflInfo.OID = field.Name;
-                        }
+                        szFeatureUri
                     });
-                    wflInfo.ServiceFullName = layer.Name;
-                    wflInfo.QueryOnly = true;
-                    var subLayerName = resultDrawingInfo.DrawingInfo.Renderer.Field1;
-                    wflInfo.SubtypeField = string.IsNullOrEmpty(subLayerName) ? "" : subLayerName;
-                    wflInfo.SourceDrawingInfo = JsonConvert.SerializeObject(resultDrawingInfo.DrawingInfo);
-                    wflInfo.SourceTypes = JsonConvert.SerializeObject(resultDrawingInfo.Types);
-                    wflInfo.FeatureType = ((QueryFeatureLayerEntity.eGeometryType)System.Enum.Parse(typeof(QueryFeatureLayerEntity.eGeometryType), resultDrawingInfo.GeometryType)).GetDescription();
-                    wflInfo.HasM = resultDrawingInfo.HasM;
-                    wflInfo.HasZ = resultDrawingInfo.HasZ;
-                    wflInfo.HasCurves = false;
-                    wflInfo.DEFINITIONEXPRESSION = "";
-                    wflInfo.Capabilities = 0;
-                    wflInfo.PortalItemId = "";
-                    wflInfo.PortalURL = "";
-                    wflInfo.ServiceCapabilities = 0;
-                    wflInfo.ModifiedIDs = null;
-                    if (resultDrawingInfo.DrawingInfo.Renderer.Type.ToLower() == FeatureLayerDrawingInfo.Renderer.RenderLayerType.uniqueValue.ToString().ToLower())
+                }
+
+                NetHelper.HttpResponseResult httpRslt;
+                NetHelper.WebRequestInvoke(featureLayersRequest, out httpRslt);
+                if (httpRslt.StatusCode != System.Net.HttpStatusCode.OK)
+                {
+                    if (dbExternal == null)
                     {
-                        isMultiLayer = true;
-                        resultDrawingInfo.DrawingInfo.Renderer.UniqueValueInfosList.ForEach(cadSubLayer =>
-                        {
-                            LayerTableRecord subLayerTblRec;
-                            var cadSubLayerName = string.Format("{0}_{1}",
-                                mainLayerTblRec.Name, cadSubLayer.Value);
-                            // The sublayer name is the main layer name plus the renderer's unique
-                            // value, for example "ESRI_Roads_2". Feature entities look for the
-                            // same name when they choose their layer.
-                            if (!layerTbl.Has(layerTbl[cadSubLayerName]))
+                        CadConsole.WriteLine(L("Request web feature failed, please retry later.") + "\n");
+                    }
+                    return;
+                }
+                #region Response Error Process
+                BoundingBox geoExtent;
+                var rquestError = JsonConvert.DeserializeObject<NetHelper.AuthorizeError>(httpRslt.Body);
+                // Errors 498 and 499 are both followed by one retry with a token, after the token is
+                // refreshed or the user logs in. A cancelled login or a failed refresh ends the
+                // import.
+                if (rquestError.ErrorDetails!=null)
+                {
+                    switch (rquestError.ErrorDetails.Code)
+                    {
+                        case 498://token过期
+                            var requestTime = Convert.ToDateTime(localSetting.AuthorizeInfo.RequestTime);
+                            //此处多算或少算一部分请求耗时
+                            if ((requestTime.AddSeconds(localSetting.AuthorizeInfo.RefreshTokenExpiresIn)) > System.DateTime.Now)
                             {
-                                subLayerTblRec = new LayerTableRecord
-                                {
-                                    Name = cadSubLayerName,
-                                    Color = Color.FromRgb(Convert.ToByte(cadSubLayer.Symbol.Color[0])
-                                    , Convert.ToByte(cadSubLayer.Symbol.Color[1])
-                                    , Convert.ToByte(cadSubLayer.Symbol.Color[2])),
-                                    LineWeight = LineWeight.ByLineWeightDefault,
-                                    IsLocked = true//按层锁定
-                                };
-                                layerTbl.Add(subLayerTblRec);
-                                TopTrans.AddNewlyCreatedDBObject(subLayerTblRec, true);
+                                if (!RefreshToken())
+                                    return;
                             }
                             else
                             {
-                                subLayerTblRec = TopTrans.GetObject(layerTbl[cadSubLayerName], OpenMode.ForWrite) as LayerTableRecord;
-                                subLayerTblRec.IsLocked = true;//按层锁定
+                                var loginView = new Login
+                                {
+                                    ShowInTaskbar = false,
+                                };
+                                System.Windows.Interop.WindowInteropHelper windowInteropHelper =
+                                    new System.Windows.Interop.WindowInteropHelper(loginView);
+                                windowInteropHelper.Owner = Application.MainWindow.Handle;
+                                if (loginView.ShowDialog() != true)
+                                    return;
                             }
-                            wflInfo.ESRI_Subtypes.Add(cadSubLayer.Value, new WebFeatureLayerInfo.SubLayerInfo
+                     
+                            AddWebFeatureLayer(szFeatureUri, TopTrans,
+                            ref webFeatureLayers, true, dbExternal, xmlCrdn);
+                            return;
+                        case 499://token不存在
+                            if (localSetting.AuthorizeInfo == null ||
+                                string.IsNullOrEmpty(localSetting.AuthorizeInfo.AccessToken) ||
+                                string.IsNullOrEmpty(localSetting.AuthorizeInfo.RefreshToken))
                             {
-                                BlockName = cadSubLayerName,
-                                CadLayerName = subLayerTblRec.ObjectId,
-                                ESRI_ATTRIBUTES = wflInfo.ESRI_ATTRIBUTES,
-                                FeatureQuery = cadSubLayerName,
-                                SubtypeLayer = cadSubLayerName,
-                                SubtypeValue = cadSubLayer.Value
-                            });
-                        });
+                                //没有登录账号
+                       
+                                var loginView = new Login
+                                {
+                                    ShowInTaskbar = false,
+                                };
+                                System.Windows.Interop.WindowInteropHelper windowInteropHelper =
+                                    new System.Windows.Interop.WindowInteropHelper(loginView);
+                                windowInteropHelper.Owner = Application.MainWindow.Handle;
+                                if (loginView.ShowDialog() != true)
+                                    return;
+                            }
+                            AddWebFeatureLayer(szFeatureUri, TopTrans,
+                            ref webFeatureLayers, true, dbExternal, xmlCrdn);
+                            return;
+                        default:
+                            break;
                     }
-                    BlockTable blkTbl;
-                    if (dbExternal == null)
+                }
+                #endregion
+
+                var resultLayerInfo = JsonConvert.DeserializeObject<FeatureLayerLayerInfo>(httpRslt.Body);
+                if (resultLayerInfo == null || resultLayerInfo.LayerList == null || resultLayerInfo.LayerList.Count == 0)
+                {
+                    return;
+                }
+
+                if (dbExternal == null)
+                {
+                    if (ArcGISInfoDic[CadDocument.FullPath].CoordinateSystem == null)
                     {
-                        blkTbl = TopTrans.GetObject(Cad.Database.BlockTableId, OpenMode.ForWrite) as BlockTable;
+                        ArcGISInfoDic[CadDocument.FullPath].CoordinateSystem =
+                            ProjectedCoordinate.Find(crdn => { return crdn.WKID == resultLayerInfo.SpatialReference.LatestWkid; });
+                    }
+                    if (ArcGISInfoDic[CadDocument.FullPath].CoordinateSystem.WKID ==
+                        resultLayerInfo.SpatialReference.LatestWkid)
+                    {
+                        geoExtent = new BoundingBox
+                        {
+                            XMin = resultLayerInfo.FeatureFullExtent.XMin,
+                            YMin = resultLayerInfo.FeatureFullExtent.YMin,
+                            XMax = resultLayerInfo.FeatureFullExtent.XMax,
+                            YMax = resultLayerInfo.FeatureFullExtent.YMax
+                        };
                     }
                     else
                     {
-                        blkTbl = TopTrans.GetObject(dbExternal.BlockTableId, OpenMode.ForWrite) as BlockTable;
+                        // When the service spatial reference differs from the drawing, the service
+                        // extent cannot be used as-is, so the project area, or failing that the
+                        // coordinate system extent, is used instead.
+                        geoExtent = ArcGISInfoDic[CadDocument.FullPath].ProjectArea == null ?
+                            ArcGISInfoDic[CadDocument.FullPath].CoordinateSystem.XYExtent :
+                            ArcGISInfoDic[CadDocument.FullPath].ProjectArea.Bounding;
                     }
-                    blkTblRec = TopTrans.GetObject(blkTbl[BlockTableRecord.ModelSpace],
-                        OpenMode.ForWrite) as BlockTableRecord;
+                    InitProjectAreaAndView(geoExtent);
+                }
 
-                    resultEntity.Features.ForEach(entity =>
+                foreach (FeatureLayerLayerInfo.Layer layer in resultLayerInfo.LayerList)
+                {
+                    string szMainLayerName = string.Format("ESRI_{0}", layer.Name);
+                    // Layers already present in the current drawing are skipped, so adding the same
+                    // service twice does not duplicate them. Exports to an external database always
+                    // fetch every layer.
+                    if (dbExternal != null || !ArcGISInfoDic[CadDocument.FullPath].WebFeatureLayers.Keys.Contains(layer.Name))
                     {
-                        string layerName = "";
-                        bool bSaveAsGroup = false;
-                        bool bIsModifiableEntity = true;
-                        Group group = new Group();
-                        ObjectIdCollection objIdCollection = new ObjectIdCollection();
-
-                        var attriubutes = entity.Attributes as JObject;
-                        if (isMultiLayer)
-                        {
-                            var subValue = (string)(entity.Attributes as JObject)[resultDrawingInfo.DrawingInfo.Renderer.Field1];
-                            // Features with an empty or blank subtype value go on the main layer.
-                            if (string.IsNullOrEmpty(subValue) || subValue == " ")
+                        featureLayersRequest = new NetHelper.HttpRequestParameters(null, NetHelper.HttpRequestMethod.GET);
+                        if (bRequestToken)
+                            featureLayersRequest.Uri = NetHelper.RequestDict[NetHelper.RequestType.kQueryLayerByIdWithToken](new string[]
                             {
-                                layerName = szMainLayerName;
+                        szFeatureUri, layer.Id.ToString(), localSetting.AuthorizeInfo.AccessToken
+                            });
+                        else
+                            featureLayersRequest.Uri = NetHelper.RequestDict[NetHelper.RequestType.kQueryLayerById](new string[]
+                            {
+                        szFeatureUri, layer.Id.ToString()
+                            });
+
+                        NetHelper.WebRequestInvoke(featureLayersRequest, out httpRslt);
+                        if (httpRslt.StatusCode != System.Net.HttpStatusCode.OK)
+                        {
+                            if (dbExternal == null)
+                            {
+                                CadConsole.WriteLine(L("Request web feature failed, please retry later.") + "\n");
+                            }
+                            return;
+                        }
+                        var resultDrawingInfo = JsonConvert.DeserializeObject<FeatureLayerDrawingInfo>(httpRslt.Body);
+                        if (resultDrawingInfo.Extent == null || resultDrawingInfo.DrawingInfo == null ||
+                            resultDrawingInfo.GeometryType == null)
+                        {
+                            if (dbExternal == null)
+                            {
+                                CadConsole.WriteLine(L("Request web feature failed, please retry later.") + "\n");
+                            }
+                            return;
+                        }
+
+                        #region WebFeature..../Layer/query--Geometry
+
+                        string szForm = "";
+                        string queryTargetUrl = string.Format("{0}/{1}/query", szFeatureUri, layer.Id);
+                        QueryFeatureLayerEntity queryParam = new QueryFeatureLayerEntity();
+                        queryParam.F = "json";
+                        if (dbExternal == null)
+                        {
+                            if (ArcGISInfoDic[CadDocument.FullPath].ProjectArea != null)
+                            {
+                                queryParam.Geometry = string.Format("{0},{1},{2},{3}",
+                                ArcGISInfoDic[CadDocument.FullPath].ProjectArea.Bounding.XMin,
+                                ArcGISInfoDic[CadDocument.FullPath].ProjectArea.Bounding.YMin,
+                                ArcGISInfoDic[CadDocument.FullPath].ProjectArea.Bounding.XMax,
+                                ArcGISInfoDic[CadDocument.FullPath].ProjectArea.Bounding.YMax);
                             }
                             else
                             {
-                                layerName = string.Format("{0}_{1}", mainLayerTblRec.Name, subValue);
+                                queryParam.Geometry = string.Format("{0},{1},{2},{3}",
+                                resultDrawingInfo.Extent.XMin, resultDrawingInfo.Extent.YMin,
+                                resultDrawingInfo.Extent.XMax, resultDrawingInfo.Extent.YMax);
                             }
                         }
                         else
                         {
-                            layerName = szMainLayerName;
+                            // An empty geometry for external exports means the query is not limited to
+                            // an envelope, so every feature is exported.
+                            queryParam.Geometry = "";
                         }
-                        
-                        if (entity.Geometry != null)
-                        {
-                           
-                            // A feature made of more than one part is drawn as several polylines
-                            // joined in an anonymous group; the feature id and attributes are then
-                            // attached to the group rather than to each part.
-                            if (entity.Geometry.FinalResults.Count > 1)
-                            {
-                                //多个图形组成的，如果saveasgroup为true，进行group处理
-                                bSaveAsGroup = true;
-                                if (namedDbDic.Contains("ACAD_GROUP"))
-                                {
-                                    var acadGroupDict = TopTrans.GetObject((ObjectId)namedDbDic["ACAD_GROUP"],
-                                        OpenMode.ForWrite) as DBDictionary;
-                                    acadGroupDict.UpgradeOpen();
-                                    acadGroupDict.SetAt(Guid.NewGuid().ToString(), group);
-                                }
-                            }
-                            for (int feIndex = 0; feIndex < entity.Geometry.FinalResults.Count; feIndex++)
-                            {
-                                Polyline feline = new Polyline();
 
-                                var entityAttr = new DBDictionary();
-                                entityAttr.TreatElementsAsHard = true;
-                                for (int pointIndex = 0; pointIndex < entity.Geometry.FinalResults[feIndex].Count; pointIndex++)
+                        queryParam.GeometryType = QueryFeatureLayerEntity.eGeometryType.esriGeometryEnvelope.ToString();
+                        XmlCoordinateSystem currentCrdn = dbExternal == null ? 
+                            ArcGISInfoDic[CadDocument.FullPath].CoordinateSystem : xmlCrdn;
+                        queryParam.InSR = CoordinateHelper.GetJsonCoordiante(currentCrdn, true);
+                        queryParam.OutFields = "*";
+                        queryParam.OutSR = CoordinateHelper.GetJsonCoordiante(currentCrdn, true);
+                        queryParam.ReturnGeometry = true;
+                        queryParam.ReturnTrueCurves = true;
+                        queryParam.ReturnZ = true;
+                        queryParam.Where = HttpUtility.UrlEncode("1=1");
+                        if (bRequestToken)
+                        {
+                            queryParam.Token = localSetting.AuthorizeInfo.AccessToken;
+                        }
+
+                        var valuesPros = queryParam.GetType().GetProperties();
+                        foreach (var pro in valuesPros)
+                        {
+                            // Only properties that are not null are sent. Names are lower-cased into
+                            // form fields, for example "&f=json&outfields=*".
+                            if (pro.GetValue(queryParam, null) != null)
+                                szForm += string.Format("&{0}={1}",
+                                    pro.Name.ToLower(), pro.GetValue(queryParam, null));
+                        }
+
+                        featureLayersRequest = new NetHelper.HttpRequestParameters(null, NetHelper.HttpRequestMethod.POST);
+                        featureLayersRequest.Uri = new Uri(queryTargetUrl);
+                        featureLayersRequest.Body = szForm;
+                        featureLayersRequest.Accept = "json";
+                        featureLayersRequest.ContentType = "application/x-www-form-urlencoded";
+                        NetHelper.WebRequestInvoke(featureLayersRequest, out httpRslt);
+                        if (httpRslt.StatusCode != System.Net.HttpStatusCode.OK)
+                        {
+                            return;
+                        }
+                        var resultEntity = JsonConvert.DeserializeObject<FeatureLayerEntity>(httpRslt.Body);
+                        if (resultEntity == null || resultEntity.Features == null)
+                        {
+                            if (dbExternal == null)
+                            {
+                                CadConsole.WriteLine(L("Request web feature failed, please retry later.") + "\n");
+                            }
+                            return;
+                        }
+
+                        if (resultEntity.Features.Count == 0)
+                        {
+                            if (dbExternal == null)
+                            {
+                                CadConsole.WriteLine(L("No features found within the project area. Try expanding your project area.") + "\n");
+                            }
+                            return;
+                        }
+                        #endregion
+
+                        BlockTableRecord blkTblRec = null;
+                        bool isMultiLayer = false;
+                        WebFeatureLayerInfo wflInfo = new WebFeatureLayerInfo();
+                        DBDictionary namedDbDic;
+                        if (dbExternal == null)
+                        {
+                            namedDbDic = TopTrans.GetObject(Cad.Database.NamedObjectsDictionaryId, OpenMode.ForWrite) as DBDictionary;
+                        }
+                        else
+                        {
+                            namedDbDic = TopTrans.GetObject(dbExternal.NamedObjectsDictionaryId, OpenMode.ForWrite) as DBDictionary;
+                        }
+
+                        LayerTable layerTbl;
+                        if (dbExternal == null)
+                        {
+                            layerTbl = TopTrans.GetObject(Cad.Database.LayerTableId, OpenMode.ForWrite) as LayerTable;
+                        }
+                        else 
+                        {
+                            layerTbl = TopTrans.GetObject(dbExternal.LayerTableId, OpenMode.ForWrite) as LayerTable;
+                        }
+                        LayerTableRecord mainLayerTblRec;
+                        // An existing layer is reused and locked again rather than recreated, so
+                        // imported entities are kept locked.
+                        if (!layerTbl.Has(szMainLayerName))
+                        {
+                            mainLayerTblRec = new LayerTableRecord
+                            {
+                                Name = szMainLayerName
+                            };
+                            if (resultDrawingInfo.DrawingInfo.Renderer.Type.ToLower() == FeatureLayerDrawingInfo.Renderer.RenderLayerType.simple.ToString().ToLower())
+                            {
+
+                                mainLayerTblRec.Color = Color.FromRgb(Convert.ToByte(resultDrawingInfo.DrawingInfo.Renderer.SimpleSymbol.Color[0])
+                                    , Convert.ToByte(resultDrawingInfo.DrawingInfo.Renderer.SimpleSymbol.Color[1])
+                                    , Convert.ToByte(resultDrawingInfo.DrawingInfo.Renderer.SimpleSymbol.Color[2]));
+                            }
+                            else
+                            {
+                                mainLayerTblRec.Color = Color.FromRgb(Convert.ToByte(255)
+                                                                    , Convert.ToByte(255)
+                                                                    , Convert.ToByte(255));
+                            }
+                            mainLayerTblRec.LineWeight = LineWeight.ByLineWeightDefault;
+                            mainLayerTblRec.IsLocked = true;//按层锁定
+                            layerTbl.Add(mainLayerTblRec);
+                            TopTrans.AddNewlyCreatedDBObject(mainLayerTblRec, true);
+                        }
+                        else
+                        {
+                            mainLayerTblRec = TopTrans.GetObject(layerTbl[szMainLayerName], OpenMode.ForWrite) as LayerTableRecord;
+                            mainLayerTblRec.IsLocked = true;//按层锁定
+                        }
+                        wflInfo.BlockName = szMainLayerName;
+                        wflInfo.CadLayerName = mainLayerTblRec.ObjectId;
+                        // Remove(Length - 2) in Entry_CoordinateTransform relies on this exact
+                        // two-character suffix being appended here.
+                        wflInfo.ConnectionURL = string.Format("{0}/0", szFeatureUri);
+                        resultEntity.Fields.ForEach(field =>
+                        {
+                            wflInfo.ESRI_ATTRIBUTES.Add(field.Name, "");
+                            if (string.IsNullOrEmpty(wflInfo.OID) && field.Type.EqualNoCase("esriFieldTypeOID"))
+                            {
+                                wflInfo.OID = field.Name;
+                            }
+                        });
+                        wflInfo.ServiceFullName = layer.Name;
+                        wflInfo.QueryOnly = true;
+                        var subLayerName = resultDrawingInfo.DrawingInfo.Renderer.Field1;
+                        wflInfo.SubtypeField = string.IsNullOrEmpty(subLayerName) ? "" : subLayerName;
+                        wflInfo.SourceDrawingInfo = JsonConvert.SerializeObject(resultDrawingInfo.DrawingInfo);
+                        wflInfo.SourceTypes = JsonConvert.SerializeObject(resultDrawingInfo.Types);
+                        wflInfo.FeatureType = ((QueryFeatureLayerEntity.eGeometryType)System.Enum.Parse(typeof(QueryFeatureLayerEntity.eGeometryType), resultDrawingInfo.GeometryType)).GetDescription();
+                        wflInfo.HasM = resultDrawingInfo.HasM;
+                        wflInfo.HasZ = resultDrawingInfo.HasZ;
+                        wflInfo.HasCurves = false;
+                        wflInfo.DEFINITIONEXPRESSION = "";
+                        wflInfo.Capabilities = 0;
+                        wflInfo.PortalItemId = "";
+                        wflInfo.PortalURL = "";
+                        wflInfo.ServiceCapabilities = 0;
+                        wflInfo.ModifiedIDs = null;
+                        if (resultDrawingInfo.DrawingInfo.Renderer.Type.ToLower() == FeatureLayerDrawingInfo.Renderer.RenderLayerType.uniqueValue.ToString().ToLower())
+                        {
+                            isMultiLayer = true;
+                            resultDrawingInfo.DrawingInfo.Renderer.UniqueValueInfosList.ForEach(cadSubLayer =>
+                            {
+                                LayerTableRecord subLayerTblRec;
+                                var cadSubLayerName = string.Format("{0}_{1}",
+                                    mainLayerTblRec.Name, cadSubLayer.Value);
+                                // The sublayer name is the main layer name plus the renderer's unique
+                                // value, for example "ESRI_Roads_2". Feature entities look for the
+                                // same name when they choose their layer.
+                                if (!layerTbl.Has(layerTbl[cadSubLayerName]))
                                 {
-                                    feline.AddVertexAt(pointIndex,
-                                        new Point2d(entity.Geometry.FinalResults[feIndex][pointIndex][0],
-                                        entity.Geometry.FinalResults[feIndex][pointIndex][1]), 0, 0, 0);
-                                }
-                                // If the sublayer for this value was never created, the polyline
-                                // stays on the current layer.
-                                if (layerTbl.Has(layerTbl[layerName]))
-                                {
-                                    feline.LayerId = layerTbl[layerName];
-                                }
-                                // Colour index 256 means ByLayer, so each entity takes the
-                                // renderer colour of the layer it is on.
-                                feline.ColorIndex = 256;
-                                feline.LineWeight = LineWeight.ByLayer;
-                                blkTblRec.AppendEntity(feline);
-                               
-                                if (bSaveAsGroup)
-                                {
-                                    objIdCollection.Add(feline.ObjectId);
-                                    //有，则说明已经添加过了，不再添加字典，只有在分组的时候才可以设置id范围
-                                    if (group.ExtensionDictionary == ObjectId.Null)//保存到拓展词典中，保证不可见性
+                                    subLayerTblRec = new LayerTableRecord
                                     {
-                                        group.CreateExtensionDictionary();
-                                        var xDict = TopTrans.GetObject(group.ExtensionDictionary,
-                                                        OpenMode.ForWrite) as DBDictionary;
-                                        xDict.SetAt(ArcGISDicKey.ESRI_ATTRIBUTES.ToString(), entityAttr);
-                                        wflInfo.OriginalIDs.Add(
-                                            new object[] { group.ObjectId, (entity.Attributes as JObject)[wflInfo.OID]?.Value<string>() });
-                                    }
-                                    else
-                                    {
-                                        bIsModifiableEntity = false;
-                                    }
+                                        Name = cadSubLayerName,
+                                        Color = Color.FromRgb(Convert.ToByte(cadSubLayer.Symbol.Color[0])
+                                        , Convert.ToByte(cadSubLayer.Symbol.Color[1])
+                                        , Convert.ToByte(cadSubLayer.Symbol.Color[2])),
+                                        LineWeight = LineWeight.ByLineWeightDefault,
+                                        IsLocked = true//按层锁定
+                                    };
+                                    layerTbl.Add(subLayerTblRec);
+                                    TopTrans.AddNewlyCreatedDBObject(subLayerTblRec, true);
                                 }
                                 else
                                 {
-                                    if (feline.ExtensionDictionary == ObjectId.Null)//保存到拓展词典中，保证不可见性
-                                    {
-                                        feline.CreateExtensionDictionary();
-                                    }
-                                    var xDict = TopTrans.GetObject(feline.ExtensionDictionary,
-                                        OpenMode.ForWrite) as DBDictionary;
-                                    //同上
-                                    xDict.SetAt(ArcGISDicKey.ESRI_ATTRIBUTES.ToString(), entityAttr);
-                                    wflInfo.OriginalIDs.Add(
-                                        new object[] { feline.ObjectId, (entity.Attributes as JObject)[wflInfo.OID]?.Value<int>() });
+                                    subLayerTblRec = TopTrans.GetObject(layerTbl[cadSubLayerName], OpenMode.ForWrite) as LayerTableRecord;
+                                    subLayerTblRec.IsLocked = true;//按层锁定
                                 }
-
-                                if (attriubutes !=null && attriubutes.Count > 0 && bIsModifiableEntity)
+                                wflInfo.ESRI_Subtypes.Add(cadSubLayer.Value, new WebFeatureLayerInfo.SubLayerInfo
                                 {
-                                    foreach (var item in attriubutes)
-                                    {
-                                        Xrecord xRecAttr = new Xrecord();
+                                    BlockName = cadSubLayerName,
+                                    CadLayerName = subLayerTblRec.ObjectId,
+                                    ESRI_ATTRIBUTES = wflInfo.ESRI_ATTRIBUTES,
+                                    FeatureQuery = cadSubLayerName,
+                                    SubtypeLayer = cadSubLayerName,
+                                    SubtypeValue = cadSubLayer.Value
+                                });
+                            });
+                        }
+                        BlockTable blkTbl;
+                        if (dbExternal == null)
+                        {
+                            blkTbl = TopTrans.GetObject(Cad.Database.BlockTableId, OpenMode.ForWrite) as BlockTable;
+                        }
+                        else
+                        {
+                            blkTbl = TopTrans.GetObject(dbExternal.BlockTableId, OpenMode.ForWrite) as BlockTable;
+                        }
+                        blkTblRec = TopTrans.GetObject(blkTbl[BlockTableRecord.ModelSpace],
+                            OpenMode.ForWrite) as BlockTableRecord;
 
-                                        var valueField = resultEntity.Fields.Find(field => field.Name == item.Key);
+                        resultEntity.Features.ForEach(entity =>
+                        {
+                            string layerName = "";
+                            bool bSaveAsGroup = false;
+                            bool bIsModifiableEntity = true;
+                            Group group = new Group();
+                            ObjectIdCollection objIdCollection = new ObjectIdCollection();
 
-                                        FeatureLayerEntity.FieldsClass.EsriFieldType fieldType;
-                                        try
-                                        {
-                                            fieldType = (FeatureLayerEntity.FieldsClass.EsriFieldType)Enum.Parse(typeof(FeatureLayerEntity.FieldsClass.EsriFieldType), valueField.Type);
-                                        }
-                                        catch (Exception e)
-                                        {
-                                            // Unknown field types are stored as text. Only OID,
-                                            // integer, string and double get a typed value; other
-                                            // parsed types leave the Xrecord empty.
-                                            fieldType = FeatureLayerEntity.FieldsClass.EsriFieldType.esriFieldTypeString;//异常的属性类型默认转为字符串类型
-                                        }
-
-                                        switch (fieldType)
-                                        {
-                                            case FeatureLayerEntity.FieldsClass.EsriFieldType.esriFieldTypeOID:
-                                            case FeatureLayerEntity.FieldsClass.EsriFieldType.esriFieldTypeInteger:
-                                                using (ResultBuffer rstBuff = new ResultBuffer(
-                                                    new TypedValue((int)DxfCode.Int32, item.Value?.Value<int>())))
-                                                {
-                                                    xRecAttr.Data = rstBuff;
-                                                }                                              
-                                                break;
-                                            case FeatureLayerEntity.FieldsClass.EsriFieldType.esriFieldTypeString:
-                                                using (ResultBuffer rstBuff = new ResultBuffer(
-                                                            new TypedValue((int)DxfCode.Text, item.Value?.Value<string>())))
-                                                {
-                                                    xRecAttr.Data = rstBuff;
-                                                }
-                                                break;
-                                            case FeatureLayerEntity.FieldsClass.EsriFieldType.esriFieldTypeDouble:
-                                                using (ResultBuffer rstBuff = new ResultBuffer(
-                                                            new TypedValue((int)DxfCode.Real, item.Value?.Value<double>())))
-                                                {
-                                                    xRecAttr.Data = rstBuff;
-                                                }
-                                                break;
-                                        }
-
-                                        entityAttr.TreatElementsAsHard = true;
-                                        entityAttr.SetAt(item.Key, xRecAttr);
-                                        TopTrans.AddNewlyCreatedDBObject(xRecAttr, true);
-                                    }
-                                    TopTrans.AddNewlyCreatedDBObject(entityAttr, true);
-                                }
-                                TopTrans.AddNewlyCreatedDBObject(feline, true);
-                            }
-                            if (bSaveAsGroup)
+                            var attriubutes = entity.Attributes as JObject;
+                            if (isMultiLayer)
                             {
-                                group.Append(objIdCollection);
-                                TopTrans.AddNewlyCreatedDBObject(group, true);
+                                var subValue = (string)(entity.Attributes as JObject)[resultDrawingInfo.DrawingInfo.Renderer.Field1];
+                                // Features with an empty or blank subtype value go on the main layer.
+                                if (string.IsNullOrEmpty(subValue) || subValue == " ")
+                                {
+                                    layerName = szMainLayerName;
+                                }
+                                else
+                                {
+                                    layerName = string.Format("{0}_{1}", mainLayerTblRec.Name, subValue);
+                                }
                             }
                             else
                             {
-                                group.Dispose();
-                                objIdCollection.Dispose();
+                                layerName = szMainLayerName;
                             }
+                        
+                            if (entity.Geometry != null)
+                            {
+                           
+                                // A feature made of more than one part is drawn as several polylines
+                                // joined in an anonymous group; the feature id and attributes are then
+                                // attached to the group rather than to each part.
+                                if (entity.Geometry.FinalResults.Count > 1)
+                                {
+                                    //多个图形组成的，如果saveasgroup为true，进行group处理
+                                    bSaveAsGroup = true;
+                                    if (namedDbDic.Contains("ACAD_GROUP"))
+                                    {
+                                        var acadGroupDict = TopTrans.GetObject((ObjectId)namedDbDic["ACAD_GROUP"],
+                                            OpenMode.ForWrite) as DBDictionary;
+                                        acadGroupDict.UpgradeOpen();
+                                        acadGroupDict.SetAt(Guid.NewGuid().ToString(), group);
+                                    }
+                                }
+                                for (int feIndex = 0; feIndex < entity.Geometry.FinalResults.Count; feIndex++)
+                                {
+                                    Polyline feline = new Polyline();
+
+                                    var entityAttr = new DBDictionary();
+                                    entityAttr.TreatElementsAsHard = true;
+                                    for (int pointIndex = 0; pointIndex < entity.Geometry.FinalResults[feIndex].Count; pointIndex++)
+                                    {
+                                        feline.AddVertexAt(pointIndex,
+                                            new Point2d(entity.Geometry.FinalResults[feIndex][pointIndex][0],
+                                            entity.Geometry.FinalResults[feIndex][pointIndex][1]), 0, 0, 0);
+                                    }
+                                    // If the sublayer for this value was never created, the polyline
+                                    // stays on the current layer.
+                                    if (layerTbl.Has(layerTbl[layerName]))
+                                    {
+                                        feline.LayerId = layerTbl[layerName];
+                                    }
+                                    // Colour index 256 means ByLayer, so each entity takes the
+                                    // renderer colour of the layer it is on.
+                                    feline.ColorIndex = 256;
+                                    feline.LineWeight = LineWeight.ByLayer;
+                                    blkTblRec.AppendEntity(feline);
+                               
+                                    if (bSaveAsGroup)
+                                    {
+                                        objIdCollection.Add(feline.ObjectId);
+                                        //有，则说明已经添加过了，不再添加字典，只有在分组的时候才可以设置id范围
+                                        if (group.ExtensionDictionary == ObjectId.Null)//保存到拓展词典中，保证不可见性
+                                        {
+                                            group.CreateExtensionDictionary();
+                                            var xDict = TopTrans.GetObject(group.ExtensionDictionary,
+                                                            OpenMode.ForWrite) as DBDictionary;
+                                            xDict.SetAt(ArcGISDicKey.ESRI_ATTRIBUTES.ToString(), entityAttr);
+                                            wflInfo.OriginalIDs.Add(
+                                                new object[] { group.ObjectId, (entity.Attributes as JObject)[wflInfo.OID]?.Value<int>() });
+                                        }
+                                        else
+                                        {
+                                            bIsModifiableEntity = false;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        if (feline.ExtensionDictionary == ObjectId.Null)//保存到拓展词典中，保证不可见性
+                                        {
+                                            feline.CreateExtensionDictionary();
+                                        }
+                                        var xDict = TopTrans.GetObject(feline.ExtensionDictionary,
+                                            OpenMode.ForWrite) as DBDictionary;
+                                        //同上
+                                        xDict.SetAt(ArcGISDicKey.ESRI_ATTRIBUTES.ToString(), entityAttr);
+                                        wflInfo.OriginalIDs.Add(
+                                            new object[] { feline.ObjectId, (entity.Attributes as JObject)[wflInfo.OID]?.Value<int>() });
+                                    }
+
+                                    if (attriubutes !=null && attriubutes.Count > 0 && bIsModifiableEntity)
+                                    {
+                                        foreach (var item in attriubutes)
+                                        {
+                                            Xrecord xRecAttr = new Xrecord();
+
+                                            var valueField = resultEntity.Fields.Find(field => field.Name == item.Key);
+
+                                            FeatureLayerEntity.FieldsClass.EsriFieldType fieldType;
+                                            try
+                                            {
+                                                fieldType = (FeatureLayerEntity.FieldsClass.EsriFieldType)Enum.Parse(typeof(FeatureLayerEntity.FieldsClass.EsriFieldType), valueField.Type);
+                                            }
+                                            catch (Exception e)
+                                            {
+                                                // Unknown field types are stored as text. Only OID,
+                                                // integer, string and double get a typed value; other
+                                                // parsed types leave the Xrecord empty.
+                                                fieldType = FeatureLayerEntity.FieldsClass.EsriFieldType.esriFieldTypeString;//异常的属性类型默认转为字符串类型
+                                            }
+
+                                            switch (fieldType)
+                                            {
+                                                case FeatureLayerEntity.FieldsClass.EsriFieldType.esriFieldTypeOID:
+                                                case FeatureLayerEntity.FieldsClass.EsriFieldType.esriFieldTypeInteger:
+                                                    using (ResultBuffer rstBuff = new ResultBuffer(
+                                                        new TypedValue((int)DxfCode.Int32, item.Value?.Value<int>())))
+                                                    {
+                                                        xRecAttr.Data = rstBuff;
+                                                    }                                              
+                                                    break;
+                                                case FeatureLayerEntity.FieldsClass.EsriFieldType.esriFieldTypeString:
+                                                    using (ResultBuffer rstBuff = new ResultBuffer(
+                                                                new TypedValue((int)DxfCode.Text, item.Value?.Value<string>())))
+                                                    {
+                                                        xRecAttr.Data = rstBuff;
+                                                    }
+                                                    break;
+                                                case FeatureLayerEntity.FieldsClass.EsriFieldType.esriFieldTypeDouble:
+                                                    using (ResultBuffer rstBuff = new ResultBuffer(
+                                                                new TypedValue((int)DxfCode.Real, item.Value?.Value<double>())))
+                                                    {
+                                                        xRecAttr.Data = rstBuff;
+                                                    }
+                                                    break;
+                                            }
+
+                                            entityAttr.TreatElementsAsHard = true;
+                                            entityAttr.SetAt(item.Key, xRecAttr);
+                                            TopTrans.AddNewlyCreatedDBObject(xRecAttr, true);
+                                        }
+                                        TopTrans.AddNewlyCreatedDBObject(entityAttr, true);
+                                    }
+                                    TopTrans.AddNewlyCreatedDBObject(feline, true);
+                                }
+                                if (bSaveAsGroup)
+                                {
+                                    group.Append(objIdCollection);
+                                    TopTrans.AddNewlyCreatedDBObject(group, true);
+                                }
+                                else
+                                {
+                                    group.Dispose();
+                                    objIdCollection.Dispose();
+                                }
+                            }
+                        });
+
+                        if (dbExternal == null)
+                        {
+                            ArcGISInfoDic[CadDocument.FullPath].WebFeatureLayers.Add(layer.Name, wflInfo);
+                            ContentPalette?.UpdateWebFeatureLayers(new List<WebFeatureLayerInfo>
+                        { wflInfo });
+                            CadConsole.WriteLine(string.Format(L("Add {0} web feature successed!") + "\n", layer.Name));
                         }
-                    });
+                        else
+                        {
+                            webFeatureLayers.Add(layer.Name, wflInfo);
+                        }
 
-                    if (dbExternal == null)
-                    {
-                        ArcGISInfoDic[CadDocument.FullPath].WebFeatureLayers.Add(layer.Name, wflInfo);
-                        ContentPalette?.UpdateWebFeatureLayers(new List<WebFeatureLayerInfo>
-                    { wflInfo });
-                        CadConsole.WriteLine(string.Format(L("Add {0} web feature successed!") + "\n", layer.Name));
                     }
-                    else
-                    {
-                        webFeatureLayers.Add(layer.Name, wflInfo);
-                    }
-
                 }
             }
-
-            Cad.Database.DisableUndoRecording(false);
+            finally
+            {
+                Cad.Database.DisableUndoRecording(false);
+            }
         }
 
         
@@ -2858,7 +2868,9 @@ namespace ArcGIS
         public static void ZoomToFeatureLayer(List<object[]> objLst, string subLayerName = null)
         {
             // 得到 BoundingBox
+            // The box starts at the first entity's extents, so the origin is not taken in.
             Extents3d geoExtent = new Extents3d();
+            bool bHasExtents = false;
             using (Transaction trans = Cad.StartTransaction)
             {
                 objLst.ForEach(objArray =>
@@ -2868,6 +2880,9 @@ namespace ArcGIS
                     {
                         if (string.IsNullOrEmpty(subLayerName) || (dbObj as Entity).Layer.Equals(subLayerName))
                         {
+                            if (!bHasExtents)
+                                geoExtent = (dbObj as Entity).GeometricExtents;
+                            bHasExtents = true;
                             geoExtent.AddExtents((dbObj as Entity).GeometricExtents);
                         }
                     }
@@ -2880,6 +2895,9 @@ namespace ArcGIS
                             {
                                 if (string.IsNullOrEmpty(subLayerName) || ent.Layer.Equals(subLayerName))
                                 {
+                                    if (!bHasExtents)
+                                        geoExtent = ent.GeometricExtents;
+                                    bHasExtents = true;
                                     geoExtent.AddExtents(ent.GeometricExtents);
                                 }
                             }

@@ -80,7 +80,7 @@ namespace Gssoft.Gscad.DatabaseServices
 
         public RXClass GetRXClass()
         {
-            return new RXClass(GetType().Name.ToUpperInvariant());
+            return RXObject.GetClass(GetType());
         }
 
         public void UpgradeOpen()
@@ -277,16 +277,17 @@ namespace Gssoft.Gscad.DatabaseServices
         public int Number { get; set; }
     }
 
+    /// <summary>
+    /// A box; one made with no points holds the origin as both corners, and AddExtents widens it
+    /// to take the other box in.
+    /// </summary>
     [Serializable]
     public struct Extents3d
     {
-        private readonly bool m_bSet;
-
         public Extents3d(Point3d min, Point3d max)
         {
             MinPoint = min;
             MaxPoint = max;
-            m_bSet = true;
         }
 
         public Point3d MinPoint { get; private set; }
@@ -294,9 +295,7 @@ namespace Gssoft.Gscad.DatabaseServices
 
         public void AddExtents(Extents3d other)
         {
-            if (!other.m_bSet)
-                return;
-            this = !m_bSet ? other : new Extents3d(
+            this = new Extents3d(
                 new Point3d(Math.Min(MinPoint.X, other.MinPoint.X), Math.Min(MinPoint.Y, other.MinPoint.Y), Math.Min(MinPoint.Z, other.MinPoint.Z)),
                 new Point3d(Math.Max(MaxPoint.X, other.MaxPoint.X), Math.Max(MaxPoint.Y, other.MaxPoint.Y), Math.Max(MaxPoint.Z, other.MaxPoint.Z)));
         }

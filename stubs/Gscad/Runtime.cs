@@ -40,6 +40,14 @@ namespace Gssoft.Gscad.Runtime
         public CommandFlags Flags { get; }
     }
 
+    public abstract class RXObject
+    {
+        public static RXClass GetClass(Type type)
+        {
+            return new RXClass(type.Name.ToUpperInvariant());
+        }
+    }
+
     public class RXClass
     {
         public RXClass(string szDxfName)

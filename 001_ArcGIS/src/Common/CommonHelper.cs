@@ -47,6 +47,10 @@ namespace ArcGIS.Common
             nHeight, IntPtr hdcSrc, int nXSrc, int nYSrc, int dwRop);
         [DllImport("gdi32.dll", EntryPoint = "DeleteDC")]
         public static extern int DeleteDC(IntPtr hdc);
+        [DllImport("user32.dll", EntryPoint = "ReleaseDC")]
+        public static extern int ReleaseDC(IntPtr hwnd, IntPtr hdc);
+        [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
+        public static extern bool DeleteObject(IntPtr hObject);
 
         //The codes for DesktopBitBlt or WindowBitBlt
         public static readonly int SRCCOPY = 0x00CC0020;
@@ -77,6 +81,7 @@ namespace ArcGIS.Common
             xmlTextReader.XmlResolver = null;
             XmlReaderSettings settings = new XmlReaderSettings();
             System.Windows.ResourceDictionary resource = XamlReader.Load(XmlReader.Create(xmlTextReader, settings)) as System.Windows.ResourceDictionary;
+            xmlTextReader.Close();
             if (resource == null)
             {
                 return null;
@@ -92,15 +97,22 @@ namespace ArcGIS.Common
 
         public static System.Windows.Media.ImageSource BitmapToImageSource(System.Drawing.Bitmap bitmap)
         {
+            IntPtr hBitmap = IntPtr.Zero;
             try
             {
-                // Any conversion failure returns null instead of throwing.
-                return Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(),
+                // Any conversion failure returns null instead of throwing. The source holds its
+                // own copy, so the GDI bitmap is deleted afterwards.
+                hBitmap = bitmap.GetHbitmap();
+                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                     IntPtr.Zero,
                     System.Windows.Int32Rect.Empty,
                     BitmapSizeOptions.FromEmptyOptions());
             }
             catch (Exception) { }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
             return null;
         }
 

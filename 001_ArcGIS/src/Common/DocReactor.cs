@@ -92,6 +92,9 @@ namespace ArcGIS.Common
 
             e.Document.CommandEnded -=
                 new CommandEventHandler(Reactor_CommandEnded);
+
+            e.Document.Database.ObjectModified -=
+                new ObjectEventHandler(Reactor_ObjectModified);
         }
 
         private void Reactor_DocumentActivated(object sender, Gssoft.Gscad.ApplicationServices.DocumentCollectionEventArgs e)

@@ -45,17 +45,19 @@ namespace ArcGIS.Common
         {
             try
             {
-                System.IO.FileStream fs = new System.IO.FileStream(xmlSavePath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
-                XmlSerializer serializer = new XmlSerializer(obj.GetType());
-                XmlWriterSettings settings = new XmlWriterSettings();
-                settings.Indent = true;
-                settings.OmitXmlDeclaration = true;
-                settings.Encoding = Encoding.UTF8;
-                XmlWriter xw = XmlWriter.Create(fs, settings);
-                XmlSerializerNamespaces names = new XmlSerializerNamespaces(new[] { new XmlQualifiedName(String.Empty, "aa") });
-                serializer.Serialize(xw, obj, names);
-                fs.Close();
-                return true;
+                using (System.IO.FileStream fs = new System.IO.FileStream(xmlSavePath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite))
+                {
+                    XmlSerializer serializer = new XmlSerializer(obj.GetType());
+                    XmlWriterSettings settings = new XmlWriterSettings();
+                    settings.Indent = true;
+                    settings.OmitXmlDeclaration = true;
+                    settings.Encoding = Encoding.UTF8;
+                    XmlWriter xw = XmlWriter.Create(fs, settings);
+                    XmlSerializerNamespaces names = new XmlSerializerNamespaces(new[] { new XmlQualifiedName(String.Empty, "aa") });
+                    serializer.Serialize(xw, obj, names);
+                    fs.Close();
+                    return true;
+                }
             }
             catch (Exception exx)
             {

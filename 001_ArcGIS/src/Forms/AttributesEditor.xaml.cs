@@ -9,6 +9,7 @@ using CADFramework;
 using Gssoft.Gscad.DatabaseServices;
 using Gssoft.Gscad.EditorInput;
 using Gssoft.Gscad.Geometry;
+using Gssoft.Gscad.Runtime;
 
 namespace ArcGIS.Forms
 {
@@ -85,7 +86,7 @@ namespace ArcGIS.Forms
                                 // highlighted and not just the group object.
                                 if (attKey == ArcGISCommand.TableHeaderFixed.EntityHandle.ToString())
                                 {
-                                    if (((IDictionary<string, object>)dyData)[ArcGISCommand.TableHeaderFixed.EntityType.ToString()].ToString() == new Group().GetRXClass().DxfName) 
+                                    if (((IDictionary<string, object>)dyData)[ArcGISCommand.TableHeaderFixed.EntityType.ToString()].ToString() == RXObject.GetClass(typeof(Group)).DxfName) 
                                     {
                                         Group polylineGroup = trans.GetObject(Cad.HandleToObjectId(((IDictionary<string, object>)dyData)[attKey].ToString()), OpenMode.ForRead) as Group;
                                         impliedSelList.AddRange(polylineGroup.GetAllEntityIds());
@@ -95,7 +96,9 @@ namespace ArcGIS.Forms
                                         impliedSelList.Add(Cad.HandleToObjectId(((IDictionary<string, object>)dyData)[attKey].ToString()));
                                     }
                                 }
-                                valueList.Add(((IDictionary<string, object>)dyData)[attKey].ToString());
+                                // A record with fewer fields, such as one without stored
+                                // attributes, gives an empty value for a field it lacks.
+                                valueList.Add(((IDictionary<string, object>)dyData).TryGetValue(attKey, out object objValue) ? objValue.ToString() : "");
                             });
                         });
                         // Equal strings collapse to one entry, so only a field with exactly one
@@ -134,7 +137,7 @@ namespace ArcGIS.Forms
                                 {
                                     if (attKey == ArcGISCommand.TableHeaderFixed.EntityHandle.ToString())
                                     {
-                                        if (((IDictionary<string, object>)dyData)[ArcGISCommand.TableHeaderFixed.EntityType.ToString()].ToString() == new Group().GetRXClass().DxfName)
+                                        if (((IDictionary<string, object>)dyData)[ArcGISCommand.TableHeaderFixed.EntityType.ToString()].ToString() == RXObject.GetClass(typeof(Group)).DxfName)
                                         {
                                             Group polylineGroup = trans.GetObject(Cad.HandleToObjectId(((IDictionary<string, object>)dyData)[attKey].ToString()), OpenMode.ForRead) as Group;
                                             impliedSelList.AddRange(polylineGroup.GetAllEntityIds());
@@ -144,7 +147,7 @@ namespace ArcGIS.Forms
                                             impliedSelList.Add(Cad.HandleToObjectId(((IDictionary<string, object>)dyData)[attKey].ToString()));
                                         }
                                     }
-                                    valueList.Add(((IDictionary<string, object>)dyData)[attKey].ToString());
+                                    valueList.Add(((IDictionary<string, object>)dyData).TryGetValue(attKey, out object objValue) ? objValue.ToString() : "");
                                 });
                                 valueList = valueList.Distinct().ToList();
                                 if (valueList.Count == 1)
@@ -278,7 +281,7 @@ namespace ArcGIS.Forms
                     // entities can be mapped to the groups that hold them.
                     List<object> groupList = FeatureAttributesDic[featureName].Where(attGroup =>
                     {
-                        return ((IDictionary<string, object>)attGroup)[ArcGISCommand.TableHeaderFixed.EntityType.ToString()].ToString() == new Group().GetRXClass().DxfName;
+                        return ((IDictionary<string, object>)attGroup)[ArcGISCommand.TableHeaderFixed.EntityType.ToString()].ToString() == RXObject.GetClass(typeof(Group)).DxfName;
                     }).ToList();
 
                     if (groupList.Count != 0)
@@ -339,8 +342,9 @@ namespace ArcGIS.Forms
                             else
                             {
                                 // The subtype field's value decides the bucket. Its display value
-                                // becomes the tree child name.
-                                szCurSubtypeValue = ((IDictionary<string, object>)att)[szSubtypeField].ToString();
+                                // becomes the tree child name. A record without the field, such as
+                                // one holding only handle and type, has no subtype.
+                                szCurSubtypeValue = ((IDictionary<string, object>)att).TryGetValue(szSubtypeField, out object objSubtypeValue) ? objSubtypeValue.ToString() : "";
                                 // An empty value or a single space is treated as having no
                                 // subtype.
                                 if (string.IsNullOrEmpty(szCurSubtypeValue) || szCurSubtypeValue == " ")
@@ -376,10 +380,10 @@ namespace ArcGIS.Forms
                                 {
                                     string szCurSubTypeValue = "";
                                     // The synthesized record copies the key set of the feature's
-                                    // first record. At least one record must exist for this
-                                    // feature.
+                                    // first record. A feature with no records gives only the fixed
+                                    // fields set below.
                                     string szFeatureNameAlias = string.Format("ESRI_{0}", featureName);
-                                    ((IDictionary<string, object>)FeatureAttributesDic[featureName][0]).Keys.ToList().ForEach(propName =>
+                                    ((IDictionary<string, object>)(FeatureAttributesDic[featureName].FirstOrDefault() ?? new ExpandoObject())).Keys.ToList().ForEach(propName =>
                                     {
                                         ((IDictionary<string, object>)attDyncObj).Add(propName, "");
                                     });

@@ -76,8 +76,8 @@ namespace ArcGIS.Forms
         private void Cmb_subType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Index 0 is the empty entry inserted on layer change, so the full unfiltered table is
-            // shown again.
-            if (cmb_subType.SelectedIndex == 0)
+            // shown again. Index -1 comes while the list is being replaced on a layer change.
+            if (cmb_subType.SelectedIndex <= 0)
             {
                 dataGrd_Attributes.ItemsSource = AttrDt.DefaultView;
                 return;
@@ -243,9 +243,9 @@ namespace ArcGIS.Forms
                     ObjectId objId = Cad.HandleToObjectId(selRowView[ArcGISCommand.TableHeaderFixed.EntityHandle.ToString()].ToString());
                     if (objId != ObjectId.Null)
                     {
-                        // A throwaway Group is created only to read its DXF name, so it can be
-                        // compared with the type column written by LoadData.
-                        if (selRowView[ArcGISCommand.TableHeaderFixed.EntityType.ToString()].ToString() == new Group().GetRXClass().DxfName)
+                        // The Group class gives its DXF name, so it can be compared with the
+                        // type column written by LoadData.
+                        if (selRowView[ArcGISCommand.TableHeaderFixed.EntityType.ToString()].ToString() == RXObject.GetClass(typeof(Group)).DxfName)
                         {
                             var group = trans.GetObject(objId, OpenMode.ForRead) as Group;
                             objIds.AddRange(group.GetAllEntityIds());

@@ -233,8 +233,8 @@ namespace ArcGIS.Forms
         private void SetCoordinate()
         {
             // Both list views persist in hidden tabs, so only the one for the checked radio button
-            // is tested.
-            if (((bool)rbtn_list.IsChecked && lstView_coordinateList.SelectedItem == null) || ((bool)rbtn_detail.IsChecked && lstView_coordinateDetail.SelectedItem == null))
+            // is tested. A selected separator row counts as no selection.
+            if (((bool)rbtn_list.IsChecked && !(lstView_coordinateList.SelectedItem is CoordinateDisplayControl)) || ((bool)rbtn_detail.IsChecked && !(lstView_coordinateDetail.SelectedItem is CoordinateDetailDisplayControl)))
             {
                 MessageBox.Show(RxEntryPoint<ArcGISLocalSetting>.L("Please Select a Coordinate System!"), RxEntryPoint<ArcGISLocalSetting>.L("Alert"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;

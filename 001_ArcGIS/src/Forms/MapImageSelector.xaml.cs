@@ -60,16 +60,20 @@ namespace ArcGIS.Forms
             ObservableCollection<MapImageSample> mapImageCollection = new ObservableCollection<MapImageSample>();
             foreach (string mapName in m_mapDic.Keys)
             {
-                // The preview is read from the embedded resource named at position 0.
-                Bitmap mapImg = new Bitmap(CommonHelper.OpenResourceStream(m_mapDic[mapName][0]));
-                MapImageSample sample = new MapImageSample()
+                // The preview is read from the embedded resource named at position 0. The image
+                // source holds its own copy, so the stream and bitmap are released after it.
+                using (System.IO.Stream stream = CommonHelper.OpenResourceStream(m_mapDic[mapName][0]))
+                using (Bitmap mapImg = new Bitmap(stream))
                 {
-                    Name = mapName,
-                    ImgSrc = CommonHelper.BitmapToImageSource(mapImg),
-                    MapUri = m_mapDic[mapName][1],
-                    AboutMapUrl = m_mapDic[mapName][2]
-                };
-                mapImageCollection.Add(sample);
+                    MapImageSample sample = new MapImageSample()
+                    {
+                        Name = mapName,
+                        ImgSrc = CommonHelper.BitmapToImageSource(mapImg),
+                        MapUri = m_mapDic[mapName][1],
+                        AboutMapUrl = m_mapDic[mapName][2]
+                    };
+                    mapImageCollection.Add(sample);
+                }
             }
             lstBox_map.ItemsSource = mapImageCollection;
         }

@@ -60,6 +60,8 @@ namespace ArcGIS.Forms
             // The field list is rebuilt after each load because the new layer's columns can
             // differ.
             AttributesTable.LoadData(((WebFeatureLayerInfo)((ComboBoxItem)sender).Content).ServiceFullName, attrDt);
+            // Rows from a Verify on the previous layer are dropped, so Apply queries the new one.
+            filteredData = null;
             //重新加载字段
             LoadAttrField();
         }
@@ -79,8 +81,9 @@ namespace ArcGIS.Forms
         private void Lst_AttValue_ListBoxItem_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // Values always go in as quoted literals. For example, 12 becomes '12', and DataTable
-            // converts it to the column type when it compares.
-            InsertExpression($"'{((ListBoxItem)sender).Content}'");
+            // converts it to the column type when it compares. Quotes are doubled, so O'Brien
+            // becomes 'O''Brien'.
+            InsertExpression($"'{((ListBoxItem)sender).Content?.ToString().Replace("'", "''")}'");
         }
 
         private void Btn_GetUniqueValue_Click(object sender, RoutedEventArgs e)
@@ -243,13 +246,18 @@ namespace ArcGIS.Forms
                     return;
                 }
                 var extents = new Extents3d();
+                bool bHasExtents = false;
                 using (var tr = Cad.StartTransaction)
                 {
                     foreach (var id in selObjIdList)
                     {
-                        // Ids that do not open as an Entity add nothing to the extents.
+                        // Ids that do not open as an Entity add nothing to the extents. The box
+                        // starts at the first entity's, so the origin is not taken in.
                         if (tr.GetObject(id, OpenMode.ForRead) is Entity ent && !ent.IsNull)
                         {
+                            if (!bHasExtents)
+                                extents = ent.GeometricExtents;
+                            bHasExtents = true;
                             extents.AddExtents(ent.GeometricExtents);
                         }
                     }
@@ -354,11 +362,12 @@ namespace ArcGIS.Forms
             //尝试执行表达式
             try
             {
-                // An empty expression returns every row. Syntax errors are reported, while other
-                // failures, such as type mismatches, return false without a message.
+                // An empty expression returns every row. Syntax and evaluation errors, such as an
+                // unknown field or a type mismatch, are reported, while other failures return false
+                // without a message.
                 filteredData = attrDt.Select(txt_InputExpression.Text);
             }
-            catch (SyntaxErrorException ex)
+            catch (InvalidExpressionException ex)
             {
                 MessageBox.Show($"{RxEntryPoint<ArcGISLocalSetting>.L("Expression failed verification")}\n{ex.Message}");
                 return false;

@@ -133,6 +133,7 @@ namespace ArcGIS.UserControls
                         }
                     }
                 }
+                saveFileDialog.Dispose();
             });
         }
 
@@ -322,7 +323,9 @@ namespace ArcGIS.UserControls
                 TransparencyControl transparencyControl = new TransparencyControl(mapDetail);
                 // Converts device pixels to WPF units. At 144 DPI the divisor is 1.5, so a click
                 // at screen X=600 gives Left=400. The sender is expected to be a UserControl.
-                double SizeDivisor = System.Drawing.Graphics.FromHwnd(System.IntPtr.Zero).DpiX / 96f;
+                double SizeDivisor;
+                using (var graphics = System.Drawing.Graphics.FromHwnd(System.IntPtr.Zero))
+                    SizeDivisor = graphics.DpiX / 96f;
                 var clickPosition = Mouse.GetPosition(sender as UserControl);
                 transparencyControl.Top = ((sender as UserControl).PointToScreen(clickPosition).Y) / SizeDivisor;
                 transparencyControl.Left = ((sender as UserControl).PointToScreen(clickPosition).X) / SizeDivisor;
@@ -347,8 +350,10 @@ namespace ArcGIS.UserControls
         public void ZoomToAllMapExtents_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // Layers without a FullExtent are skipped. The others are merged at Z=0 into one box
-            // for the zoom.
+            // for the zoom; the box starts at the first of them, so the origin is not taken in,
+            // and with none the view stays as it is.
             Extents3d allExtents = new Extents3d();
+            bool bHasExtents = false;
             foreach (var node in mapNodeList)
             {
                 if (node.WrappedContent is JsonMapImageDetail mapDetail 
@@ -356,11 +361,15 @@ namespace ArcGIS.UserControls
                 {
                     BoundingBox mapBox = mapDetail.FullExtent;
                     Extents3d extents3d = new Extents3d(new Point3d(mapBox.XMin, mapBox.YMin, 0),new Point3d(mapBox.XMax, mapBox.YMax, 0));
+                    if (!bHasExtents)
+                        allExtents = extents3d;
+                    bHasExtents = true;
                     allExtents.AddExtents(extents3d);
                 }
             }
 
-            CadHelper.ZoomToView(new BoundingBox(allExtents.MinPoint.X, allExtents.MinPoint.Y, allExtents.MaxPoint.X, allExtents.MaxPoint.Y));
+            if (bHasExtents)
+                CadHelper.ZoomToView(new BoundingBox(allExtents.MinPoint.X, allExtents.MinPoint.Y, allExtents.MaxPoint.X, allExtents.MaxPoint.Y));
             e.Handled = true;
         }
 

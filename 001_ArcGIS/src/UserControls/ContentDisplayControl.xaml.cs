@@ -67,6 +67,8 @@ namespace ArcGIS.UserControls
             {
                 // The wheel event is raised again as a bubbling MouseWheel from the panel, so the
                 // enclosing ScrollViewer scrolls even when an inner TreeView would take the wheel.
+                // The original is marked handled, so only the raised one scrolls.
+                e.Handled = true;
                 var mouseWheelArgs = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta);
                 mouseWheelArgs.RoutedEvent = MouseWheelEvent;
                 mouseWheelArgs.Source = sender;
@@ -106,8 +108,8 @@ namespace ArcGIS.UserControls
                 }
             }
             // Each separator is collapsed unless a visible MenuItem lies both above and below it
-            // before the next visible separator. A separator collapsed here is never made visible
-            // again, so it stays hidden on later openings.
+            // before the next visible separator; otherwise it is made visible again, as the items
+            // shown can change between openings.
             for (int i = 0; i < menu.Items.Count; i++)
             {
                 if (menu.Items[i] is Separator)
@@ -148,6 +150,10 @@ namespace ArcGIS.UserControls
                     if (!upVisible || !lowVisible)
                     {
                         (menu.Items[i] as Separator).Visibility = Visibility.Collapsed;
+                    }
+                    else
+                    {
+                        (menu.Items[i] as Separator).Visibility = Visibility.Visible;
                     }
                 }
             }

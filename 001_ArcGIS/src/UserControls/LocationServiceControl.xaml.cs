@@ -85,7 +85,7 @@ namespace ArcGIS.UserControls
 
         private void Btn_clearMarker_Click(object sender, RoutedEventArgs e)
         {
-            if (ArcGISCommand.ArcGISInfoDic[CadDocument.FullPath].LocationMarkersList == null)
+            if (!ArcGISCommand.ArcGISInfoDic.Keys.Contains(CadDocument.FullPath) || ArcGISCommand.ArcGISInfoDic[CadDocument.FullPath].LocationMarkersList == null)
             {
                 return;
             }
@@ -106,6 +106,12 @@ namespace ArcGIS.UserControls
                 return;
             }
             if (!(this.lst_results.SelectedItem is LocationInfo locationInfo))
+            {
+                return;
+            }
+            // A marker that cannot be recorded is not drawn either, as Clear Markers could never
+            // erase it.
+            if (!ArcGISCommand.ArcGISInfoDic.Keys.Contains(CadDocument.FullPath) || ArcGISCommand.ArcGISInfoDic[CadDocument.FullPath].LocationMarkersList == null)
             {
                 return;
             }

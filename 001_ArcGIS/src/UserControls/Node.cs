@@ -128,9 +128,9 @@ namespace ArcGIS.UserControls
         //向webFeatureNodeList集合中增加矢量要素内容项
         public static void AddWebFeatureToList(List<WebFeatureLayerInfo> webFeatureInfoList)
         {
-            bool bIslock = true;
             webFeatureInfoList.ForEach(webFeatureInfo =>
             {
+                bool bIslock = true;
                 Node node = new Node();
                 node.NodeName = webFeatureInfo.ServiceFullName;
                 node.WrappedContent = webFeatureInfo;

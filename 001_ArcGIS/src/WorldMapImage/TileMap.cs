@@ -31,13 +31,15 @@ namespace ArcGIS.WorldMapImage
         /// </summary>
         public async void DrawTransientImageAsync(bool bIsTransparencyChanged = false)
         {
-            bool IsUpdateImage = true;
+            bool IsUpdateImage = false;
             string szDownloadUrl = "";
             ImageProperty property = new ImageProperty {
                 MapDomain = this.MapUri
             };
-            // A fresh file name on every call, so an earlier download is never overwritten.
-            this.CurrentImagePath = $"{ArcGISCommand.ImageDirectoryTempPath}\\{Guid.NewGuid().ToString()}.png";
+            // A fresh file name on every call, so an earlier download is never overwritten. The
+            // call downloads and draws its own file, even when a later call has begun meanwhile.
+            string szImagePath = $"{ArcGISCommand.ImageDirectoryTempPath}\\{Guid.NewGuid().ToString()}.png";
+            this.CurrentImagePath = szImagePath;
             BoundingBox boundingBox = new BoundingBox();
             // Tries the viewport bounds first, then falls back to the current view.
             if (!CadHelper.GetBoundingByViewportNumber(this.ViewportNumber, out boundingBox) && !CadHelper.GetCurrentViewBounding(out boundingBox))
@@ -70,31 +72,31 @@ namespace ArcGIS.WorldMapImage
             NetHelper.HttpRequestParameters hParam = new NetHelper.HttpRequestParameters(null, NetHelper.HttpRequestMethod.GET) {
                 Uri = NetHelper.RequestDict[NetHelper.RequestType.kRequestMapImage](new string[] { property.MapDomain, property.BBox, property.BBoxSR, property.Size, property.ImageSR, property.Format, property.Transparent.ToString() })
             };
-            // Only the request and download run off the UI thread; drawing happens after the
-            // await.
-            await Task.Run(delegate {
-                NetHelper.WebRequestInvoke(hParam, out hResponseRst);
-                if (hResponseRst.StatusCode != System.Net.HttpStatusCode.OK)
-                {
-                    return;
-                }
-                if (string.IsNullOrEmpty(hResponseRst.Body))
-                {
-                    return;
-                }
-                JObject obj2 = JObject.Parse(hResponseRst.Body);
-                szDownloadUrl = (string) obj2["href"];
-                // An empty href clears IsUpdateImage. Earlier returns in the delegate leave it
-                // true, and drawing still goes ahead with a file that may not exist.
-                if (string.IsNullOrEmpty(szDownloadUrl))
-                {
-                    IsUpdateImage = false;
-                    return;
-                }
-                NetHelper.DownloadFile(szDownloadUrl, this.CurrentImagePath);
-            });
             try
             {
+                // Only the request and download run off the UI thread; drawing happens after the
+                // await.
+                await Task.Run(delegate {
+                    NetHelper.WebRequestInvoke(hParam, out hResponseRst);
+                    if (hResponseRst.StatusCode != System.Net.HttpStatusCode.OK)
+                    {
+                        return;
+                    }
+                    if (string.IsNullOrEmpty(hResponseRst.Body))
+                    {
+                        return;
+                    }
+                    JObject obj2 = JObject.Parse(hResponseRst.Body);
+                    szDownloadUrl = (string) obj2["href"];
+                    // Drawing goes ahead only once the image file has been downloaded; a failed
+                    // request, an empty body or an empty href leave IsUpdateImage false.
+                    if (string.IsNullOrEmpty(szDownloadUrl))
+                    {
+                        IsUpdateImage = false;
+                        return;
+                    }
+                    IsUpdateImage = NetHelper.DownloadFile(szDownloadUrl, szImagePath);
+                });
                 // Skips drawing if the active document changed during the download.
                 if (!IsUpdateImage || (this.Owner != CADFramework.CadDocument.FullPath))
                 {
@@ -111,7 +113,7 @@ namespace ArcGIS.WorldMapImage
                     bFirstDraw = true;
                 }
                 byte transparency = ImageHelper.CadTransparencyToImageTransparency(this.MapTransparency);
-                this.m_TransientImage.UpdateImage(this.MapGUID, this.CurrentImagePath, (int) this.ViewportNumber, transparency, boundingBox, bFirstDraw);
+                this.m_TransientImage.UpdateImage(this.MapGUID, szImagePath, (int) this.ViewportNumber, transparency, boundingBox, bFirstDraw);
                 CADFramework.Cad.Editor.UpdateScreen();
                 // Recorded only after a successful draw, so a failed one is retried on the next
                 // call.
