@@ -82,16 +82,15 @@ namespace Setup
                     {
                         foreach (RegDetails ComReg in regDetailList)
                         {
-                            // A new path is added; for a path already present, existing entries
-                            // with different text are appended again, so the list can grow with
-                            // duplicates.
+                            // A new path is added; for a path already present, the entry is added
+                            // only when no entry there has the same text.
                             if (comGroup.ComReg.Where(x => x.Path == ComReg.Path).ToList().Count == 0)
                             {
                                regNeed2Add.Add(ComReg);
                             }
-                            else
+                            else if (comGroup.ComReg.Where(x => x.Path == ComReg.Path && x.Text == ComReg.Text).ToList().Count == 0)
                             {
-                                regNeed2Add.AddRange(comGroup.ComReg.Where(x => x.Path == ComReg.Path && x.Text != ComReg.Text).ToList());
+                                regNeed2Add.Add(ComReg);
                             }
                         }
                         comGroup.ComReg.AddRange(regNeed2Add);
@@ -116,9 +115,9 @@ namespace Setup
                 {
                     regNeed2Add.Add(addinsReg);
                 }
-                else
+                else if (insXml.AddinsReg.Where(x => x.Path == addinsReg.Path&&x.Text==addinsReg.Text).ToList().Count == 0)
                 {
-                    regNeed2Add.AddRange(insXml.AddinsReg.Where(x => x.Path == addinsReg.Path&&x.Text!=addinsReg.Text).ToList());
+                    regNeed2Add.Add(addinsReg);
                 }
             }
             insXml.AddinsReg.AddRange(regNeed2Add);

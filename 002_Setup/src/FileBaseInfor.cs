@@ -45,6 +45,7 @@ namespace Setup
     {
         public string FilePath { get; set; }//已经拷贝或者删除完成的文件路径
         public FileProcessHelper.ENUM_FileState FileState { get; set; }//正在操作文件的类型，替换或者创建
+        public byte[] OldContent { get; set; }//被替换文件原来的内容，用于回滚时恢复
         public bool IsDone { get; set; }//文件是否已经拷贝或者删除
         public bool CanGo { get; set; }//是否中途关闭程序
     }

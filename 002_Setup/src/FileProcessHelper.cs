@@ -145,12 +145,13 @@ namespace Setup
                     {
                         FilePath = dic[srcPath],
                         FileState = (File.Exists(dic[srcPath]) ? ENUM_FileState.Replace : ENUM_FileState.Create),
+                        OldContent = (File.Exists(dic[srcPath]) ? File.ReadAllBytes(dic[srcPath]) : null),
                         IsDone = false,
                         CanGo = true,
                     };
                     cpyInfo.DoneFileInfoList.Add(doneFile);
                     // File.Create truncates an existing file, which is why Replace is decided
-                    // before this call.
+                    // and the old content kept before this call.
                     FileStream fiDest = File.Create(dic[srcPath]);
                     int r = 0;
                     byte[] buffer = new byte[1024 * 1024];
@@ -224,7 +225,7 @@ namespace Setup
                     }
                     catch (Exception e)
                     {
-                        FileStream fs = new FileStream(@"D:\error.log", FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                        FileStream fs = new FileStream(Path.Combine(Path.GetTempPath(), "error.log"), FileMode.OpenOrCreate, FileAccess.ReadWrite);
                         byte[] bArr = Encoding.UTF8.GetBytes(string.Format("{0}:{1}{2}{3}{4}", DateTime.Now.ToString(),e.Message,Environment.NewLine,e.StackTrace,Environment.NewLine));
                         fs.Position = fs.Length;
                         fs.Write(bArr, 0, bArr.Length);
@@ -283,8 +284,8 @@ namespace Setup
         }
 
         /// <summary>
-        /// Created files are deleted; replaced files are left as they are. Each step moves the bar
-        /// back by an equal share.
+        /// Created files are deleted; replaced files get their old content back. Each step moves the
+        /// bar back by an equal share.
         /// </summary>
         public static void RollBack(object objCpyInfo)
         {
@@ -313,6 +314,10 @@ namespace Setup
                     }
                     File.Delete(fileInfo.FilePath);
                 }
+                else
+                {
+                    File.WriteAllBytes(fileInfo.FilePath, fileInfo.OldContent);
+                }
                 string szDirPath = fileInfo.FilePath.Remove(fileInfo.FilePath.LastIndexOf("\\"));
                 if (!lstDirPath.Contains(szDirPath))
                 {
@@ -330,9 +335,9 @@ namespace Setup
             foreach (string szDirPath in lstDirPath)
             {
                 DirectoryInfo oDirInfo = new DirectoryInfo(szDirPath);
-                // Only folders with no files are removed; Directory.Delete without recursion
-                // throws if subfolders remain.
-                if (oDirInfo.GetFiles().ToList().Count == 0)
+                // Only folders with no files and no subfolders are removed, as Directory.Delete
+                // without recursion throws if subfolders remain.
+                if (oDirInfo.GetFileSystemInfos().ToList().Count == 0)
                 {
                     Directory.Delete(oDirInfo.FullName);
                 }

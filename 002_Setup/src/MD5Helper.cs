@@ -63,9 +63,10 @@ namespace Setup
         public static bool CalcMD5(string szFilePath, out string szMd5)
         {
             szMd5 = "";
+            FileStream fs = null;
             try
             {
-                FileStream fs = new FileStream(szFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+                fs = new FileStream(szFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                 System.Security.Cryptography.MD5CryptoServiceProvider oMD5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
                 byte[] arrByte = oMD5.ComputeHash(fs);
                 fs.Close();
@@ -81,6 +82,7 @@ namespace Setup
             }
             catch(Exception)
             {
+                fs?.Close();
                 return false;
             }
         }

@@ -47,6 +47,7 @@ namespace Setup
             // Environment names are kept unexpanded, so "%ProgramFiles%" is returned as written
             // and the File.Exists check below sees it unexpanded.
             objValue = regValue.GetValue(szItemName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+            regValue.Close();
             if (objValue == null)
             {
                 return false;
@@ -94,6 +95,7 @@ namespace Setup
             RegistryKey regSubKey = regRootKeyEntry.OpenSubKey(szIistPath, true);
             if (regSubKey != null)
             {
+                regSubKey.Close();
                 return true;
             }
 
@@ -105,10 +107,12 @@ namespace Setup
             {
                 try
                 {
-                    if (regRootKeyEntry.CreateSubKey(szIistPath,RegistryKeyPermissionCheck.ReadWriteSubTree) == null)
+                    regSubKey = regRootKeyEntry.CreateSubKey(szIistPath,RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    if (regSubKey == null)
                     {
                         return false;
                     }
+                    regSubKey.Close();
                 }
                 catch(Exception)
                 {
@@ -145,11 +149,12 @@ namespace Setup
                         case KeyBehavior.Create:
                         case KeyBehavior.CreatePermanently:
                             {
+                                bool bIsNew = !IsRegExists(szPath, false, out regRootKeyEntry);
                                 exist = IsRegExists(szPath, true, out regRootKeyEntry);
-                                if (exist == true)
+                                if (exist == true && bIsNew)
                                 {
-                                    // Key creation is recorded with an empty name, which DeleteReg
-                                    // later takes to mean the whole key tree.
+                                    // Only a key created here is recorded, with an empty name, which
+                                    // DeleteReg later takes to mean the whole key tree.
                                     AddInstalledRegInfor(new RegDetails() { Text = "", Name = "", Path = szPath, BehaviorString = key.Behavior.ToString() }, ref installedXml);
                                 }
                                 break;
@@ -189,9 +194,9 @@ namespace Setup
                 {
                     itemSubString.SubString.ForEach(delegate (Item x)
                     {
-                        // Each list entry ends with ';' unless it already contains one, e.g.
-                        // "a","b;c" gives "a;b;c".
-                        szInsertValue += x.Text.Contains(";") ? x.Text : x.Text + ";";
+                        // Each list entry ends with ';' unless it already ends with one, e.g.
+                        // "a","b;c" gives "a;b;c;".
+                        szInsertValue += x.Text.EndsWith(";") ? x.Text : x.Text + ";";
                     });
                 }
                 else
@@ -224,6 +229,7 @@ namespace Setup
                                 {
                                     if (itemSubString.Behavior == ItemBehavior.Add)
                                     {
+                                        regKey.Close();
                                         return false;
                                     }
                                     regKey.SetValue(itemSubString.Name, "", ConvertItemType2RegValueKind(itemSubString.Type));
@@ -258,6 +264,7 @@ namespace Setup
 
                                 // save to installedXml
                                 AddInstalledRegInfor(new RegDetails() { Text = szInsertValue, Name = itemSubString.Name, Path = regKey.Name, BehaviorString = itemSubString.Behavior.Value.ToString() }, ref installedXml);
+                                regKey.Close();
                                 break;
                             }
                         case ItemBehavior.Local:
@@ -294,7 +301,8 @@ namespace Setup
                 System.String regItmePath = regDetail.Path.Substring(regDetail.Path.IndexOf('\\') + 1);
 
                 if(regDetail.Name!=null&&regDetail.Name!="")
-                regRootKey.OpenSubKey(regItmePath, true).SetValue(regDetail.Name, regDetail.Text, RegistryValueKind.String);
+                using (RegistryKey regItemKey = regRootKey.OpenSubKey(regItmePath, true))
+                    regItemKey.SetValue(regDetail.Name, regDetail.Text, RegistryValueKind.String);
             }
 
             return true;
@@ -313,7 +321,8 @@ namespace Setup
                 return false;
             }
            
-            regRootKey.OpenSubKey(regItmePath, true).SetValue(regDetail.Name, regDetail.Text, RegistryValueKind.ExpandString);
+            using (RegistryKey regItemKey = regRootKey.OpenSubKey(regItmePath, true))
+                regItemKey.SetValue(regDetail.Name, regDetail.Text, RegistryValueKind.ExpandString);
         
             return true;
         }
@@ -377,9 +386,9 @@ namespace Setup
                                             }
                                         });
 
-                                        // Written without a kind, so the value is stored as a
-                                        // plain string.
-                                        regSubKey.SetValue(regDetail.Name, szNewValue);
+                                        // Written with the value's own kind, so an expandable
+                                        // string stays expandable.
+                                        regSubKey.SetValue(regDetail.Name, szNewValue, regSubKey.GetValueKind(regDetail.Name));
                                         break;
                                     }
                                 }

@@ -872,11 +872,13 @@ namespace Setup
                                 Text = "",
                                 Name = "",
                                 Path = k.Name,
-                                BehaviorString = "Create"
+                                BehaviorString = k.BehaviorString
                             };
 
-                            // Only keys created here are recorded for uninstall, with empty Text
-                            // and Name as the marker that the whole key was created.
+                            // A key of a create behavior is recorded for uninstall under that
+                            // behavior, with empty Text and Name as the marker for the whole key;
+                            // one that was there already is recorded too, so that a repair keeps
+                            // the add-in's own key in the record.
                             RegEditHelper.AddInstalledRegInfor(detail, ref installedXml);
                         }
 

@@ -118,6 +118,7 @@ namespace Setup
                 XmlReaderSettings set = new XmlReaderSettings();
 
                 ResourceDictionary dicRes = XamlReader.Load(XmlReader.Create(readerXaml, set)) as ResourceDictionary;
+                readerXaml.Close();
                 if(dicRes != null && dicRes.Count > 0)
                     return dicRes;
                 return null;

@@ -247,8 +247,17 @@ namespace Setup
             List<string> lstDir2BeDelete = new List<string>();
             long lFileSize = 0;
 
-            //collect the files and directories of the addins to be deleted
-            PrepareDeleteFiles(m_installedXml, out lstComFileInfo, out lstAddinsFileInfo, out lstDir2BeDelete, out lFileSize);
+            //collect the files and directories of the addins to be deleted; without a platform's
+            //Location nothing is removed and the record is reported lost
+            if (!PrepareDeleteFiles(m_installedXml, out lstComFileInfo, out lstAddinsFileInfo, out lstDir2BeDelete, out lFileSize))
+            {
+                this.Dispatcher.Invoke(new Action(() =>
+                {
+                    btn_confirm.IsEnabled = true;
+                    txt_uninstalling.Text = m_trans.L(TranslateHelper.ENUM_Translate.Uninstall_LostInstalledInfor);
+                }));
+                return;
+            }
 
             this.Dispatcher.Invoke(new Action(() =>
             {

@@ -92,7 +92,7 @@ namespace Setup
             iMessageBox iMsgbox = new iMessageBox(objTrans);
             // An owner is only set when the given window is visible; otherwise the dialog centres
             // on the screen.
-            iMsgbox.Owner = (win.Visibility == Visibility.Visible) ? win : null;
+            iMsgbox.Owner = (win?.Visibility == Visibility.Visible) ? win : null;
             if (iMsgbox.Owner != null)
             {
                 iMsgbox.WindowStartupLocation = WindowStartupLocation.CenterOwner;

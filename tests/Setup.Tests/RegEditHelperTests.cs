@@ -58,6 +58,41 @@ public class RegEditHelperTests
     }
 
     [Fact]
+    public void PermanentKeysAndKeysThatWereThereStayOnUndo()
+    {
+        Registry.CurrentUser.DeleteSubKeyTree(@"Software\SetupTests", false);
+        Registry.CurrentUser.CreateSubKey(@"Software\SetupTests\Old").SetValue("Data", "d");
+        var infor = SetupInforTests.Load(@"<SetupInfor><Param name='Root'>" + Root + @"</Param><ProductEntries /><FeatureEntries>
+  <Key name='$(Root)\Perm' behavior='CreatePermanently' />
+  <Key name='$(Root)' behavior='Find'><Key name='Old' behavior='Create' /></Key>
+</FeatureEntries><ProductFile /></SetupInfor>");
+        infor.OnInitializing();
+        var installedXml = new InstalledXmlHelper();
+        installedXml.ParamDetails.AddinsReg = "SetupTestsAddin";
+
+        infor.OnFeatureInstalled(ref installedXml);
+        RegEditHelper.DeleteReg(installedXml.AddinsReg);
+
+        Assert.NotNull(Registry.CurrentUser.OpenSubKey(@"Software\SetupTests\Perm"));
+        Assert.Equal("d", Registry.CurrentUser.OpenSubKey(@"Software\SetupTests\Old").GetValue("Data"));
+        Registry.CurrentUser.DeleteSubKeyTree(@"Software\SetupTests", false);
+    }
+
+    [Fact]
+    public void UndoingAnAddKeepsAnExpandableValueExpandable()
+    {
+        Registry.CurrentUser.DeleteSubKeyTree(@"Software\SetupTests", false);
+        Registry.CurrentUser.CreateSubKey(@"Software\SetupTests").SetValue("List", "a;b;", RegistryValueKind.ExpandString);
+
+        RegEditHelper.DeleteReg(new System.Collections.Generic.List<RegDetails> { new RegDetails { Path = Root, Name = "List", Text = "b;", BehaviorString = "Add" } });
+
+        var regKey = Registry.CurrentUser.OpenSubKey(@"Software\SetupTests");
+        Assert.Equal("a;", regKey.GetValue("List"));
+        Assert.Equal(RegistryValueKind.ExpandString, regKey.GetValueKind("List"));
+        Registry.CurrentUser.DeleteSubKeyTree(@"Software\SetupTests", false);
+    }
+
+    [Fact]
     public void AddItemNeedsAnExistingValue()
     {
         Registry.CurrentUser.DeleteSubKeyTree(@"Software\SetupTests", false);
@@ -86,5 +121,20 @@ public class RegEditHelperTests
         Assert.Equal("Location", Assert.Single(installedXml.ProductRegList).Name);
         Assert.Equal(@"C:\A\Maps;", Assert.Single(installedXml.ComponentsReg[0].ComReg).Text);
         Assert.Empty(installedXml.AddinsReg);
+    }
+
+    [Fact]
+    public void MergedRecordsAddANewTextForAKnownPath()
+    {
+        var installedXml = new InstalledXmlHelper();
+        installedXml.AddinsReg.Add(new RegDetails { Path = "p", Text = "a;" });
+        installedXml.ComponentsReg.Add(new CommonReg { Name = "Maps", ComReg = new System.Collections.Generic.List<RegDetails> { new RegDetails { Path = "p", Text = "a;" } } });
+        var lstNew = new System.Collections.Generic.List<RegDetails> { new RegDetails { Path = "p", Text = "a;" }, new RegDetails { Path = "p", Text = "b;" } };
+
+        installedXml.AddAddinsReg(lstNew);
+        installedXml.AddComRegByName("Maps", lstNew);
+
+        Assert.Equal(new[] { "a;", "b;" }, installedXml.AddinsReg.Select(x => x.Text));
+        Assert.Equal(new[] { "a;", "b;" }, installedXml.ComponentsReg[0].ComReg.Select(x => x.Text));
     }
 }

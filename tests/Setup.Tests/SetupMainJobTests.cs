@@ -104,9 +104,12 @@ public class SetupMainJobTests
         RegEditHelper.DeleteReg(uninst.AddinsReg);
         RegEditHelper.DeleteReg(uninst.ProductRegList);
 
+        // The emptied values stay expandable; Mono's registry reads an empty expandable value back as null.
         platformKey = Registry.CurrentUser.OpenSubKey(szPlatformKey);
-        Assert.Equal("", platformKey.OpenSubKey("Startup").GetValue("Paths"));
-        Assert.Equal("", platformKey.OpenSubKey("Security").GetValue("TrustedPaths"));
+        Assert.Equal(RegistryValueKind.ExpandString, platformKey.OpenSubKey("Startup").GetValueKind("Paths"));
+        Assert.Equal("", platformKey.OpenSubKey("Startup").GetValue("Paths", null, RegistryValueOptions.DoNotExpandEnvironmentNames) ?? "");
+        Assert.Equal(RegistryValueKind.ExpandString, platformKey.OpenSubKey("Security").GetValueKind("TrustedPaths"));
+        Assert.Equal("", platformKey.OpenSubKey("Security").GetValue("TrustedPaths", null, RegistryValueOptions.DoNotExpandEnvironmentNames) ?? "");
         Assert.Null(Registry.CurrentUser.OpenSubKey(@"SetupMainTests\Norlafen\ArcGISAddin"));
         Registry.CurrentUser.DeleteSubKeyTree("SetupMainTests");
         File.Delete(szExe);
