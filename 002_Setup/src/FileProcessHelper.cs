@@ -345,7 +345,7 @@ namespace Setup
             cpyInfo.IProgressBar.Dispatcher.BeginInvoke(new Action(() => 
             {
                 cpyInfo.IProgressBar.SetCurrentValue(0);
-                cpyInfo.TabContainer.SelectedIndex = 7;
+                cpyInfo.TabContainer.SelectedIndex = (int)SetupHelper.ENUM_SetupTab.Interrupt;
             }));
             System.Threading.Thread.Sleep(1000);
         }

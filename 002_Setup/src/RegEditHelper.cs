@@ -89,10 +89,10 @@ namespace Setup
                 regRootKeyEntry = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default);
             }
 
-            string szIistPath = szRegPath.Substring(szRegPath.IndexOf("\\") + 1);
+            string szSubPath = szRegPath.Substring(szRegPath.IndexOf("\\") + 1);
             // Opened writable, so a key the process may only read counts as absent and, with
             // bIsCreate, leads to a create attempt.
-            RegistryKey regSubKey = regRootKeyEntry.OpenSubKey(szIistPath, true);
+            RegistryKey regSubKey = regRootKeyEntry.OpenSubKey(szSubPath, true);
             if (regSubKey != null)
             {
                 regSubKey.Close();
@@ -107,7 +107,7 @@ namespace Setup
             {
                 try
                 {
-                    regSubKey = regRootKeyEntry.CreateSubKey(szIistPath,RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    regSubKey = regRootKeyEntry.CreateSubKey(szSubPath,RegistryKeyPermissionCheck.ReadWriteSubTree);
                     if (regSubKey == null)
                     {
                         return false;
@@ -184,9 +184,9 @@ namespace Setup
         /// opened or an Add item's value is missing; items already written stay written and are
         /// recorded.
         /// </summary>
-        public static bool ProcessRegItem(RegistryKey regRootKeyEntry, string szSubKey, List<Item> lstItmes, ref InstalledXmlHelper installedXml)
+        public static bool ProcessRegItem(RegistryKey regRootKeyEntry, string szSubKey, List<Item> lstItems, ref InstalledXmlHelper installedXml)
         {
-            foreach (Item itemSubString in lstItmes)
+            foreach (Item itemSubString in lstItems)
             {
                 string szInsertValue = "";
                 string szLastValue = "";
@@ -298,10 +298,10 @@ namespace Setup
                     return false;
                 }
 
-                System.String regItmePath = regDetail.Path.Substring(regDetail.Path.IndexOf('\\') + 1);
+                string regItemPath = regDetail.Path.Substring(regDetail.Path.IndexOf('\\') + 1);
 
                 if(regDetail.Name!=null&&regDetail.Name!="")
-                using (RegistryKey regItemKey = regRootKey.OpenSubKey(regItmePath, true))
+                using (RegistryKey regItemKey = regRootKey.OpenSubKey(regItemPath, true))
                     regItemKey.SetValue(regDetail.Name, regDetail.Text, RegistryValueKind.String);
             }
 
@@ -315,13 +315,13 @@ namespace Setup
         public static bool CreateRegItem(RegDetails regDetail)
         {
             RegistryKey regRootKey = null;
-            System.String regItmePath = regDetail.Path.Substring(regDetail.Path.IndexOf('\\') + 1);
+            string regItemPath = regDetail.Path.Substring(regDetail.Path.IndexOf('\\') + 1);
             if (!IsRegExists(regDetail.Path, true, out regRootKey))
             {
                 return false;
             }
            
-            using (RegistryKey regItemKey = regRootKey.OpenSubKey(regItmePath, true))
+            using (RegistryKey regItemKey = regRootKey.OpenSubKey(regItemPath, true))
                 regItemKey.SetValue(regDetail.Name, regDetail.Text, RegistryValueKind.ExpandString);
         
             return true;
@@ -369,9 +369,9 @@ namespace Setup
                                         // removed; empty pieces are dropped when the value is
                                         // rebuilt.
                                         var lstValueBuff = oValueBuff.ToString().Split(';').ToList();
-                                        var lstInsterValue = regDetail.Text.Split(';').ToList();
+                                        var lstInsertValue = regDetail.Text.Split(';').ToList();
 
-                                        lstInsterValue.ForEach(delegate (string x)
+                                        lstInsertValue.ForEach(delegate (string x)
                                         {
                                             if (lstValueBuff.Contains(x))
                                                 lstValueBuff.Remove(x);
@@ -416,14 +416,14 @@ namespace Setup
         /// </summary>
         public static List<string> GetAllItemsByPath(string szRegPath)
         {
-            RegistryKey regRootKEy;
-            if (!IsRegExists(szRegPath, false, out regRootKEy))
+            RegistryKey regRootKey;
+            if (!IsRegExists(szRegPath, false, out regRootKey))
             {
                 return new List<string>();
             }
 
             string szSubKey = szRegPath.Substring(szRegPath.IndexOf('\\') + 1);
-            RegistryKey regInstallPathKey = regRootKEy.OpenSubKey(szSubKey);
+            RegistryKey regInstallPathKey = regRootKey.OpenSubKey(szSubKey);
             if (regInstallPathKey == null)
             {
                 return new List<string>();
@@ -477,7 +477,7 @@ namespace Setup
                 {
                     // The component name is the part after the last backslash, e.g. "C:\X\Comp"
                     // gives "Comp".
-                    System.String szComReg = value.Substring(value.LastIndexOf('\\') + 1);
+                    string szComReg = value.Substring(value.LastIndexOf('\\') + 1);
                     RegDetails regDetails = new RegDetails() { Text = value + ";", Name = regInfor.Name, Path = regInfor.Path, BehaviorString = regInfor.BehaviorString };
                     Ext.AddComRegByName(insInfoTemp, szComReg, regDetails);
                 });

@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Markup;
 using System.Xml;
-using Setup;
 namespace Setup
 {
     public class TranslateHelper

@@ -14,7 +14,7 @@ namespace Setup
 
         public void SetMaximumValue(long dMaximum)
         {
-            pgb_grogress.Maximum = dMaximum;
+            pgb_progress.Maximum = dMaximum;
         }
 
         /// <summary>
@@ -22,14 +22,14 @@ namespace Setup
         /// </summary>
         public void SetCurrentValue(long dCurrent)
         {
-            pgb_grogress.Value = dCurrent;
+            pgb_progress.Value = dCurrent;
         }
 
         public long GetCurrentValue()
         {
             // Convert.ToInt64 rounds the double to the nearest whole number, with halves going to
             // the even one, so 2.5 becomes 2.
-            return System.Convert.ToInt64(pgb_grogress.Value);
+            return System.Convert.ToInt64(pgb_progress.Value);
         }
     }
 }

@@ -116,8 +116,8 @@ namespace Setup
                 return false;
             }
 
-            string szUninstargetPath = string.Format(@"HKEY_LOCAL_MACHINE\SOFTWARE\{0}\{1}", m_installedXml.ParamDetails.AddinsCompany, m_installedXml.ParamDetails.AddinsReg);
-            List<string> lstComponents = RegEditHelper.GetAllItemsByPath(szUninstargetPath);
+            string szAddinsKey = string.Format(@"HKEY_LOCAL_MACHINE\SOFTWARE\{0}\{1}", m_installedXml.ParamDetails.AddinsCompany, m_installedXml.ParamDetails.AddinsReg);
+            List<string> lstComponents = RegEditHelper.GetAllItemsByPath(szAddinsKey);
             if (lstComponents.Count == 0)
             {
                 return false;
@@ -130,19 +130,19 @@ namespace Setup
                 RegDetails itemCom = new RegDetails();
                 itemCom.Text = "";
                 itemCom.Name = "";
-                itemCom.Path = szUninstargetPath + "\\" + itemComName;
+                itemCom.Path = szAddinsKey + "\\" + itemComName;
                 itemCom.BehaviorString = "Create";
                 m_installedXml.ProductRegList.Add(itemCom);
             }
 
-            if (!RegEditHelper.IsRegExists(szUninstargetPath, RegEditHelper.ENUM_RegItemName.Platform.ToString(),
+            if (!RegEditHelper.IsRegExists(szAddinsKey, RegEditHelper.ENUM_RegItemName.Platform.ToString(),
                 out objUninstRegValue, ""))
                 return false;
 
             RegDetails itemPlatform = new RegDetails();
             itemPlatform.Text = objUninstRegValue.ToString();
             itemPlatform.Name = RegEditHelper.ENUM_RegItemName.Platform.ToString();
-            itemPlatform.Path = szUninstargetPath;
+            itemPlatform.Path = szAddinsKey;
             // The Platform value is queued last so it is deleted with the other product entries.
             itemPlatform.BehaviorString = "AddOrCreate";
             m_installedXml.ProductRegList.Add(itemPlatform);
@@ -174,16 +174,16 @@ namespace Setup
             object objTmp;
             RegistryKey regKey;
 
-            string szUninstargetPath = string.Format(@"HKEY_LOCAL_MACHINE\SOFTWARE\{0}\{1}", insXml.ParamDetails.AddinsCompany, insXml.ParamDetails.AddinsReg);
-            RegEditHelper.IsRegExists(szUninstargetPath, false, out regKey);
+            string szAddinsKey = string.Format(@"HKEY_LOCAL_MACHINE\SOFTWARE\{0}\{1}", insXml.ParamDetails.AddinsCompany, insXml.ParamDetails.AddinsReg);
+            RegEditHelper.IsRegExists(szAddinsKey, false, out regKey);
 
-            if (!RegEditHelper.IsRegExists(szUninstargetPath, RegEditHelper.ENUM_RegItemName.Platform.ToString(),
+            if (!RegEditHelper.IsRegExists(szAddinsKey, RegEditHelper.ENUM_RegItemName.Platform.ToString(),
                 out objTmp, ""))
             {
                 throw new Exception("Get <Platform> failed");
             }
 
-            lstCom = RegEditHelper.GetAllItemsByPath(szUninstargetPath);
+            lstCom = RegEditHelper.GetAllItemsByPath(szAddinsKey);
             if (lstCom.Count == 0)
             {
                 throw new Exception("Get Components failed");
@@ -295,14 +295,14 @@ namespace Setup
             delObjAddins.FullSize = lFileSize;
             delObjAddins.IsModify = false;
 
-            RegDetails itemArrpReg = new RegDetails();
-            itemArrpReg.Path = m_installedXml.ParamDetails.UninstRegPath;
-            itemArrpReg.Name = "";
-            itemArrpReg.Text = "";
-            itemArrpReg.BehaviorString = "Create";
+            RegDetails itemUninstReg = new RegDetails();
+            itemUninstReg.Path = m_installedXml.ParamDetails.UninstRegPath;
+            itemUninstReg.Name = "";
+            itemUninstReg.Text = "";
+            itemUninstReg.BehaviorString = "Create";
             // The uninstall registry path is queued into ProductRegList so it is removed in the
             // final delete below.
-            m_installedXml.ProductRegList.Add(itemArrpReg);
+            m_installedXml.ProductRegList.Add(itemUninstReg);
 
             FileProcessHelper.DeleteFiles(delObjAddins);
 
