@@ -8,7 +8,7 @@ using Setup;
 using Xunit;
 
 // The steps SetupMain joins, on the setup.xml and language file shipped beside Setup.exe.
-public class SetupMainJobTests
+public class SetupMainTests
 {
     static string Shipped(string szName)
     {
