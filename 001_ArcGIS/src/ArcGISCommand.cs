@@ -170,7 +170,7 @@ namespace ArcGIS
         {
             // Both projected and geographic lists must have loaded, or the selector would have
             // nothing to offer.
-            if (ProjectedCoordinate.Count == 0 || GeograpicCoordinate.Count == 0)
+            if (ProjectedCoordinate.Count == 0 || GeographicCoordinate.Count == 0)
             {
                 CadConsole.WriteLine(L("Initialize coordinate system failed!") + "\n");
                 return 0;
@@ -450,7 +450,6 @@ namespace ArcGIS
                     new Dictionary<string, WebFeatureLayerInfo>();
                     AddWebFeatureLayer(inputUrl.Url, trans, ref webFeatureList);
                     trans.Commit();
-                    webFeatureList = null;
                 }
             }
             return 1;
@@ -499,12 +498,6 @@ namespace ArcGIS
             rect.Dispose();
             rectJig.Entity.Dispose();
 
-            // Upper-left corner of the picked box.
-            double[] piPtCoords = new double[]
-            {
-                bBox.Pt3dLB.X, bBox.Pt3dLB.Y + bBox.Height,
-            };
-
             System.Drawing.Bitmap scaledImage = null;
             // The GUID in the file name keeps each snapshot from overwriting an earlier one in the
             // drawing's folder.
@@ -541,7 +534,7 @@ namespace ArcGIS
             return 1;
         }
         #endregion
-        #region Public Peroperty
+        #region Public Property
 
         private static List<XmlCoordinateSystem> m_CoordinateList;
         private static List<XmlCoordinateSystem> m_ProjectedCoordinateList;
@@ -560,7 +553,7 @@ namespace ArcGIS
             get { return m_ProjectedCoordinateList; }
             private set { m_ProjectedCoordinateList = value; }
         }
-        public static List<XmlCoordinateSystem> GeograpicCoordinate
+        public static List<XmlCoordinateSystem> GeographicCoordinate
         {
             get { return m_GeographicCoordinateList; }
             private set { m_GeographicCoordinateList = value; }
@@ -646,8 +639,8 @@ namespace ArcGIS
             CoordinateList = null;
             ProjectedCoordinate?.Clear();
             ProjectedCoordinate = null;
-            GeograpicCoordinate?.Clear();
-            GeograpicCoordinate = null;
+            GeographicCoordinate?.Clear();
+            GeographicCoordinate = null;
             m_Timer.IsEnabled = false;
             m_Timer.Stop();
             m_Timer = null;
@@ -666,7 +659,7 @@ namespace ArcGIS
 
         private void EnsurePaletteGuidRecorded()
         {
-            string profilePath = ((object)Cad.SysVar["ROAMABLEROOTPREFIX"]).ToString();
+            string profilePath = Cad.SysVar["ROAMABLEROOTPREFIX"].ToString();
             string profileInfoPath = $"{profilePath}\\Support\\profiles\\profile.gws";
             if (!File.Exists(profileInfoPath))
             {
@@ -743,7 +736,7 @@ namespace ArcGIS
         {
             // During ESRI_CoordinateTransform the data is written into the separate output file,
             // so the begin-save handler must not also write the current drawing's dictionaries.
-            if (((object)Cad.SysVar["CMDNAMES"])
+            if (Cad.SysVar["CMDNAMES"]
                 .ToString().CompareNoCase("ESRI_CoordinateTransform") == 0)
             {
                 return;
@@ -847,10 +840,10 @@ namespace ArcGIS
                 }
                 ArcGISInfoDic[CadDocument.FullPath].WorldMapLayers.ForEach(mapLayer =>
                 {
-                    var IntColEnumereator = CadHelper.GetAllViewportNumber().GetEnumerator();
-                    while (IntColEnumereator.MoveNext())
+                    var IntColEnumerator = CadHelper.GetAllViewportNumber().GetEnumerator();
+                    while (IntColEnumerator.MoveNext())
                     {
-                        var viewportNumber = IntColEnumereator.Current;
+                        var viewportNumber = IntColEnumerator.Current;
                         if (!mapLayer.TileMapDic.Keys.Contains(viewportNumber))
                         {
                             mapLayer.TileMapDic.Add(viewportNumber, new TileMap
@@ -877,7 +870,7 @@ namespace ArcGIS
             // View changes only note the viewport and start the one-second timer, so rapid view
             // changes cause a single redraw when the timer fires.
             m_originalVpNum = Ext.CurrentViewportNumber(Cad.Editor);
-            if (((object)Cad.SysVar["CMDNAMES"]).ToString().CompareNoCase("VPORTS") == 0)
+            if (Cad.SysVar["CMDNAMES"].ToString().CompareNoCase("VPORTS") == 0)
             {
                 IsViewportsCommand = true;
             }
@@ -930,9 +923,9 @@ namespace ArcGIS
 
         }
 
-        public static void IsRegistDBObjectModifiedEvent(bool bIsRegist)
+        public static void RegisterDBObjectModifiedEvent(bool bRegister)
         {
-            if (bIsRegist)
+            if (bRegister)
             {
                 m_docReactor.OnDBObjectModified += M_docReactor_OnDBObjectModified;
                 return;
@@ -966,10 +959,10 @@ namespace ArcGIS
             {
                 ArcGISInfoDic[CadDocument.FullPath].WorldMapLayers.ForEach(mapLayer =>
                 {
-                    var IntColEnumereator = CadHelper.GetAllViewportNumber().GetEnumerator();
-                    while (IntColEnumereator.MoveNext())
+                    var IntColEnumerator = CadHelper.GetAllViewportNumber().GetEnumerator();
+                    while (IntColEnumerator.MoveNext())
                     {
-                        var viewportNumber = IntColEnumereator.Current;
+                        var viewportNumber = IntColEnumerator.Current;
                         if (!mapLayer.TileMapDic.Keys.Contains(viewportNumber))
                         {
                             mapLayer.TileMapDic.Add(viewportNumber, new TileMap
@@ -1135,7 +1128,7 @@ namespace ArcGIS
                         {
                             #region Init ESRI_EXTENT_VISIBLE
                             ArcGISInfoDic[CadDocument.FullPath].ExtentVisible =
-                                (Convert.ToInt16(xRec.Data.AsArray()[0].Value) == 1 ? true : false);
+                                (Convert.ToInt16(xRec.Data.AsArray()[0].Value) == 1);
                             #endregion
                         }
                     }
@@ -1149,9 +1142,9 @@ namespace ArcGIS
                 {
                     try
                     {
-                        DBDictionary dictFeatue = transaction.GetObject(dwgObjId,
+                        DBDictionary dictFeature = transaction.GetObject(dwgObjId,
                             OpenMode.ForRead) as DBDictionary;
-                        foreach (var featureEntry in dictFeatue)
+                        foreach (var featureEntry in dictFeature)
                         {
                             DocumentFeatureInformation docFeatureInfo = new DocumentFeatureInformation();
                             var childFeatureDic = new Dictionary<string, object>();
@@ -1168,7 +1161,7 @@ namespace ArcGIS
                                     if (propty.PropertyType == typeof(bool))
                                     {
                                         propty.SetValue(docFeatureInfo,
-                                            (Convert.ToInt16(childFeatureDic[propty.Name]) == 1 ? true : false));
+                                            (Convert.ToInt16(childFeatureDic[propty.Name]) == 1));
                                         continue;
                                     }
                                     propty.SetValue(docFeatureInfo, childFeatureDic[propty.Name]);
@@ -1202,7 +1195,7 @@ namespace ArcGIS
                             }
                         }
                         Xrecord xRec = transaction.GetObject(dwgObjId, OpenMode.ForRead) as Xrecord;
-                        var szMapInfo = ((object)xRec.Data.AsArray()[0].Value).ToString();
+                        var szMapInfo = xRec.Data.AsArray()[0].Value.ToString();
                         if (!string.IsNullOrEmpty(szMapInfo))
                         {
                             var jsonMapDetails = JsonConvert.DeserializeObject<JsonMapLayerSettings>(szMapInfo);
@@ -1278,9 +1271,9 @@ namespace ArcGIS
                 {
                     try
                     {
-                        DBDictionary dictFeatue = transaction.GetObject(dwgObjId,
+                        DBDictionary dictFeature = transaction.GetObject(dwgObjId,
                             OpenMode.ForRead) as DBDictionary;
-                        foreach (var featureEntry in dictFeatue)
+                        foreach (var featureEntry in dictFeature)
                         {
                             var wflInfo = new WebFeatureLayerInfo();
                             var childFeatureDic = new Dictionary<string, object>();
@@ -1296,12 +1289,12 @@ namespace ArcGIS
                                     // SubLayerInfo objects by matching property names.
                                     if (propty.Name == "ESRI_Subtypes")
                                     {
-                                        System.Collections.Generic.Dictionary<string, object> subLayerDic = childFeatureDic[propty.Name] as System.Collections.Generic.Dictionary<string, object>;
+                                        Dictionary<string, object> subLayerDic = childFeatureDic[propty.Name] as Dictionary<string, object>;
                                         subLayerDic.Keys.ToList().ForEach(subLayer =>
                                         {
                                             var subLayerInfo = new WebFeatureLayerInfo.SubLayerInfo();
                                             var wflSubLayerPpties = subLayerInfo.GetType().GetProperties();
-                                            System.Collections.Generic.Dictionary<string, object> childSubLayerDic = subLayerDic[subLayer] as System.Collections.Generic.Dictionary<string, object>;
+                                            Dictionary<string, object> childSubLayerDic = subLayerDic[subLayer] as Dictionary<string, object>;
                                             foreach (var childPropty in wflSubLayerPpties)
                                             {
                                                 if (childSubLayerDic.Keys.Contains(childPropty.Name))
@@ -1315,7 +1308,7 @@ namespace ArcGIS
                                     }
                                     else if (propty.Name == "OriginalIDs")
                                     {
-                                        System.Collections.Generic.List<object> origIDsList = childFeatureDic[propty.Name] as System.Collections.Generic.List<object>;
+                                        List<object> origIDsList = childFeatureDic[propty.Name] as List<object>;
                                         // Ids are stored flat as pairs (object id, feature id), so
                                         // the list is read two items at a time; an odd count would
                                         // index past the end and the exception is caught by the
@@ -1332,7 +1325,7 @@ namespace ArcGIS
                                         // back as a list. A string value is treated as nothing
                                         // stored.
                                         if (childFeatureDic[propty.Name] == null ||
-                                            childFeatureDic[propty.Name].GetType() == typeof(System.Collections.Generic.List<object>))
+                                            childFeatureDic[propty.Name].GetType() == typeof(List<object>))
                                         {
                                             propty.SetValue(wflInfo, childFeatureDic[propty.Name]);
                                         }
@@ -1344,7 +1337,7 @@ namespace ArcGIS
                                     else if (propty.PropertyType == typeof(bool))
                                     {
                                         propty.SetValue(wflInfo,
-                                            (Convert.ToInt16(childFeatureDic[propty.Name]) == 1 ? true : false));
+                                            (Convert.ToInt16(childFeatureDic[propty.Name]) == 1));
                                         continue;
                                     }
                                     else
@@ -1391,7 +1384,7 @@ namespace ArcGIS
                     else if (childData is Xrecord)
                     {
                         var xRec = childData as Xrecord;
-                        var objValueList = new System.Collections.Generic.List<object>();
+                        var objValueList = new List<object>();
                         object objValue = null;
                         if (xRec.Data != null && xRec.Data.AsArray().Count() > 0)
                         {
@@ -1686,17 +1679,17 @@ namespace ArcGIS
         }
 
         private static void ProcessSubDicData(Transaction trans,
-            System.Collections.Generic.Dictionary<string, object> dic, ref DBDictionary dbDic)
+            Dictionary<string, object> dic, ref DBDictionary dbDic)
         {
             foreach (var attrKey in dic.Keys.ToList())
             {
-                if (dic[attrKey] is System.Collections.Generic.Dictionary<string, object>)
+                if (dic[attrKey] is Dictionary<string, object>)
                 {
                     DBDictionary childDic = new DBDictionary();
                     childDic.TreatElementsAsHard = true;
                     dbDic.SetAt(attrKey, childDic);
                     trans.AddNewlyCreatedDBObject(childDic, true);
-                    ProcessSubDicData(trans, dic[attrKey] as System.Collections.Generic.Dictionary<string, object>, ref childDic);
+                    ProcessSubDicData(trans, dic[attrKey] as Dictionary<string, object>, ref childDic);
                 }
                 else
                 {
@@ -1859,16 +1852,16 @@ namespace ArcGIS
             rectJig.Entity.Dispose();
 
             var dpi = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
-            string szCoordinate = CoordinateHelper.GetJsonCoordiante(
+            string szCoordinate = CoordinateHelper.GetJsonCoordinate(
                 ArcGISInfoDic[CadDocument.FullPath].CoordinateSystem, true);
             if (string.IsNullOrEmpty(szCoordinate))
             {
-               szCoordinate = CoordinateHelper.GetJsonCoordiante(ProjectedCoordinate.Find(coord =>
+               szCoordinate = CoordinateHelper.GetJsonCoordinate(ProjectedCoordinate.Find(coord =>
                 {
                     return coord.WKID == 3857;
                 }), true);
             }
-            #region ArcGIS--Identify Speification
+            #region ArcGIS--Identify Specification
             var requestUri = NetHelper.RequestDict[NetHelper.RequestType.kRequestMapIdentify](new string[]
             {
                 jsonMapDetail.SourceUri??"", QueryFeatureLayerEntity.eGeometryType.esriGeometryEnvelope.ToString(),
@@ -1894,7 +1887,7 @@ namespace ArcGIS
                 return;
             var identityMapLayer = JsonConvert.DeserializeObject<IdentityMapLayerResults>(identifyResult.Body);
 
-            System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<object>> resultsDic = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<object>>();
+            Dictionary<string, List<object>> resultsDic = new Dictionary<string, List<object>>();
             identityMapLayer.Results.ForEach(details =>
             {
                 dynamic currentExpandoObject = new ExpandoObject();
@@ -1909,7 +1902,7 @@ namespace ArcGIS
                 // in the dialog.
                 if (!resultsDic.Keys.Contains(details.LayerName))
                 {
-                    resultsDic.Add(details.LayerName, new System.Collections.Generic.List<object>());
+                    resultsDic.Add(details.LayerName, new List<object>());
                     resultsDic[details.LayerName].Add(currentExpandoObject);
                     return;
                 }
@@ -1967,13 +1960,13 @@ namespace ArcGIS
                 }
                 #region Response Error Process
                 BoundingBox geoExtent;
-                var rquestError = JsonConvert.DeserializeObject<NetHelper.AuthorizeError>(httpRslt.Body);
+                var requestError = JsonConvert.DeserializeObject<NetHelper.AuthorizeError>(httpRslt.Body);
                 // Errors 498 and 499 are both followed by one retry with a token, after the token is
                 // refreshed or the user logs in. A cancelled login or a failed refresh ends the
                 // import.
-                if (rquestError.ErrorDetails!=null)
+                if (requestError.ErrorDetails!=null)
                 {
-                    switch (rquestError.ErrorDetails.Code)
+                    switch (requestError.ErrorDetails.Code)
                     {
                         case 498://token过期
                             var requestTime = Convert.ToDateTime(localSetting.AuthorizeInfo.RequestTime);
@@ -2134,9 +2127,9 @@ namespace ArcGIS
                         queryParam.GeometryType = QueryFeatureLayerEntity.eGeometryType.esriGeometryEnvelope.ToString();
                         XmlCoordinateSystem currentCrdn = dbExternal == null ? 
                             ArcGISInfoDic[CadDocument.FullPath].CoordinateSystem : xmlCrdn;
-                        queryParam.InSR = CoordinateHelper.GetJsonCoordiante(currentCrdn, true);
+                        queryParam.InSR = CoordinateHelper.GetJsonCoordinate(currentCrdn, true);
                         queryParam.OutFields = "*";
-                        queryParam.OutSR = CoordinateHelper.GetJsonCoordiante(currentCrdn, true);
+                        queryParam.OutSR = CoordinateHelper.GetJsonCoordinate(currentCrdn, true);
                         queryParam.ReturnGeometry = true;
                         queryParam.ReturnTrueCurves = true;
                         queryParam.ReturnZ = true;
@@ -2330,7 +2323,7 @@ namespace ArcGIS
                             Group group = new Group();
                             ObjectIdCollection objIdCollection = new ObjectIdCollection();
 
-                            var attriubutes = entity.Attributes as JObject;
+                            var attributes = entity.Attributes as JObject;
                             if (isMultiLayer)
                             {
                                 var subValue = (string)(entity.Attributes as JObject)[resultDrawingInfo.DrawingInfo.Renderer.Field1];
@@ -2423,9 +2416,9 @@ namespace ArcGIS
                                             new object[] { feline.ObjectId, (entity.Attributes as JObject)[wflInfo.OID]?.Value<int>() });
                                     }
 
-                                    if (attriubutes !=null && attriubutes.Count > 0 && bIsModifiableEntity)
+                                    if (attributes !=null && attributes.Count > 0 && bIsModifiableEntity)
                                     {
-                                        foreach (var item in attriubutes)
+                                        foreach (var item in attributes)
                                         {
                                             Xrecord xRecAttr = new Xrecord();
 
@@ -2545,7 +2538,7 @@ namespace ArcGIS
                 trans.Commit();
             }
             Cad.Editor.UpdateScreen();
-            IsRegistDBObjectModifiedEvent(true);
+            RegisterDBObjectModifiedEvent(true);
         }
 
         public static bool GetLayerLockStatus(string szLayerName)
@@ -2719,7 +2712,7 @@ namespace ArcGIS
                 return 0;
             PromptSelectionResult slctRst = null;
 
-            var imipliededObjs = new List<ObjectId>();
+            var impliedObjs = new List<ObjectId>();
             SelectionSet selectDicts = null;
             slctRst = Cad.Editor.SelectImplied();
             if (slctRst.Status != PromptStatus.OK)
@@ -2774,7 +2767,7 @@ namespace ArcGIS
             {
                 if (!bIsGlobalIdentify)
                 {
-                    var layerNameList = new System.Collections.Generic.List<string>();
+                    var layerNameList = new List<string>();
 
                     layerNameList.Add("ESRI_" + szWebFeatureName);
                     ArcGISInfoDic[CadDocument.FullPath].
@@ -2794,21 +2787,21 @@ namespace ArcGIS
                                 continue;
                             if (layerNameList.Contains(ent.Layer))
                             {
-                                imipliededObjs.Add(objId);
+                                impliedObjs.Add(objId);
                             }
                         }
                         trans.Commit();
                     }
                     // If none of the preselected objects belong to this web feature, the selection
                     // is cleared and the method calls itself to prompt with the layer filter.
-                    if (imipliededObjs.Count == 0)
+                    if (impliedObjs.Count == 0)
                     {
                         Cad.Editor.SetImpliedSelection(new ObjectId[] { });
                         IdentifyFeature(false, szWebFeatureName);
                         return 0;
                     }
-                    Cad.Editor.SetImpliedSelection(imipliededObjs.ToArray());
-                    selectDicts = SelectionSet.FromObjectIds(imipliededObjs.ToArray());
+                    Cad.Editor.SetImpliedSelection(impliedObjs.ToArray());
+                    selectDicts = SelectionSet.FromObjectIds(impliedObjs.ToArray());
                 }
                 else
                 {

@@ -27,13 +27,13 @@ namespace ArcGIS.Tests
         {
             var crdn = new XmlCoordinateSystem { Information = "GEOGCS[\"X\",UNIT[\"Degree\",1.0]]" };
 
-            string json = CoordinateHelper.GetJsonCoordiante(crdn);
+            string json = CoordinateHelper.GetJsonCoordinate(crdn);
             Assert.Equal("{\"wkt\" : \"GEOGCS[\\\"X\\\",UNIT[\\\"Degree\\\",1.0]]\"}", json);
-            string encoded = CoordinateHelper.GetJsonCoordiante(crdn, true);
+            string encoded = CoordinateHelper.GetJsonCoordinate(crdn, true);
             Assert.DoesNotContain("\"", encoded);
             Assert.Equal(json, HttpUtility.UrlDecode(encoded));
-            Assert.Null(CoordinateHelper.GetJsonCoordiante(new XmlCoordinateSystem()));
-            Assert.Null(CoordinateHelper.GetJsonCoordiante(null));
+            Assert.Null(CoordinateHelper.GetJsonCoordinate(new XmlCoordinateSystem()));
+            Assert.Null(CoordinateHelper.GetJsonCoordinate(null));
         }
     }
 }

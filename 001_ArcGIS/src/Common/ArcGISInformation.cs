@@ -45,7 +45,7 @@ namespace ArcGIS.Common
             set
             {
                 m_CoordinateSystem = value;
-                this.HaveGISData = this.CoordinateSystem == null ? false : true;
+                this.HaveGISData = this.CoordinateSystem != null;
             }
         }
         public bool HaveGISData { get; private set; }

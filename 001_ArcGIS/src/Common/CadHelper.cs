@@ -51,14 +51,13 @@ namespace ArcGIS.Common
             // Y 40..60.
             double dWidth = view.Width / 2;
             double dHeight = view.Height / 2;
-            CADFramework.Common.BoundingBox bbox = new CADFramework.Common.BoundingBox()
+            bBox = new CADFramework.Common.BoundingBox()
             {
                 XMin = view.CenterPoint.X - dWidth,
                 YMin = view.CenterPoint.Y - dHeight,
                 XMax = view.CenterPoint.X + dWidth,
                 YMax = view.CenterPoint.Y + dHeight
             };
-            bBox = bbox;
             return true;
         }
 
@@ -81,14 +80,13 @@ namespace ArcGIS.Common
 
                 double dWidth = findViewport.Width / 2;
                 double dHeight = findViewport.Height / 2;
-                CADFramework.Common.BoundingBox bbox = new CADFramework.Common.BoundingBox()
+                bBox = new CADFramework.Common.BoundingBox()
                 {
                     XMin = findViewport.CenterPoint.X - dWidth,
                     YMin = findViewport.CenterPoint.Y - dHeight,
                     XMax = findViewport.CenterPoint.X + dWidth,
                     YMax = findViewport.CenterPoint.Y + dHeight
                 };
-                bBox = bbox;
                 return true;
             }
         }

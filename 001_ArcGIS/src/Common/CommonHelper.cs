@@ -37,7 +37,7 @@ namespace ArcGIS.Common
         [DllImport("user32", EntryPoint = "GetWindowDC")]
         public static extern IntPtr GetWindowDC(IntPtr hwnd);
         [DllImport("gdi32.dll", EntryPoint = "CreateCompatibleBitmap")]
-        public static extern IntPtr CreateCompatibleBitmap(IntPtr hdc, int nWidht, int nHeight);
+        public static extern IntPtr CreateCompatibleBitmap(IntPtr hdc, int nWidth, int nHeight);
         [DllImport("gdi32.dll", EntryPoint = "CreateCompatibleDC")]
         public static extern IntPtr CreateCompatibleDC(IntPtr hwnd);
         [DllImport("gdi32.dll", EntryPoint = "SelectObject")]

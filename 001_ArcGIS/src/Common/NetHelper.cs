@@ -99,11 +99,11 @@ namespace ArcGIS.Common
         /// Generate code challenge with SHA256
         /// </summary>
         /// <param name="szVerifier"> token </param>
-        /// <param name="szCodeChanllenge"> encoded value from szVerifier</param>
-        public static void GenerateCodeChallenge(out string szVerifier, out string szCodeChanllenge)
+        /// <param name="szCodeChallenge"> encoded value from szVerifier</param>
+        public static void GenerateCodeChallenge(out string szVerifier, out string szCodeChallenge)
         {
             szVerifier = "";
-            szCodeChanllenge = "";
+            szCodeChallenge = "";
 
             var szFirstGuid = Guid.NewGuid().ToString().Replace("-", "");
             var szSecondGuid = Guid.NewGuid().ToString().Replace("-", "");
@@ -112,7 +112,7 @@ namespace ArcGIS.Common
             // SHA256
             SHA256Managed sHA256 = new SHA256Managed();
             string szToken = Convert.ToBase64String(sHA256.ComputeHash(Encoding.UTF8.GetBytes(szVerifier))).TrimEnd(new char[] { '=' }).Replace("/", "_").Replace("+", "-");
-            szCodeChanllenge = System.Web.HttpUtility.UrlEncode(szToken);
+            szCodeChallenge = System.Web.HttpUtility.UrlEncode(szToken);
         }
 
         /// <summary>

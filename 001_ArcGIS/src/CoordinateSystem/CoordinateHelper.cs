@@ -60,7 +60,7 @@ namespace ArcGIS.CoordinateSystem
         /// <param name="coord"></param>
         /// <param name="IsEncode">是否被编码</param>
         /// <returns></returns>
-        public static string GetJsonCoordiante(XmlCoordinateSystem coord, bool IsEncode = false)
+        public static string GetJsonCoordinate(XmlCoordinateSystem coord, bool IsEncode = false)
         {
             // Null means there is no WKT to send.
             if (coord == null || string.IsNullOrEmpty(coord.Information))
@@ -91,7 +91,7 @@ namespace ArcGIS.CoordinateSystem
     /// </summary>
     public class XmlCoordinateSystem : INotifyPropertyChanged
     {
-        #region Filed
+        #region Fields
 
         private string m_AreaDescription;
         private string m_AreaDetail;

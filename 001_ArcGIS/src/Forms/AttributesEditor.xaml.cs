@@ -213,18 +213,18 @@ namespace ArcGIS.Forms
                     ArcGISCommand.ArcGISInfoDic[CadDocument.FullPath].WebFeatureLayers[featureName].OriginalIDs.ForEach(obj =>
                     {
                         object attDyncObj = new ExpandoObject();
-                        DBObject obj2;
+                        DBObject dbObj;
                         // The first element of each OriginalIDs entry holds the ObjectId of the
                         // drawing object.
-                        obj2 = trans.GetObject((ObjectId)obj[0], OpenMode.ForRead);
-                        ((IDictionary<string, object>)attDyncObj).Add(ArcGISCommand.TableHeaderFixed.EntityHandle.ToString(), obj2.Handle.ToString());
-                        ((IDictionary<string, object>)attDyncObj).Add(ArcGISCommand.TableHeaderFixed.EntityType.ToString(), obj2.GetRXClass().DxfName);
+                        dbObj = trans.GetObject((ObjectId)obj[0], OpenMode.ForRead);
+                        ((IDictionary<string, object>)attDyncObj).Add(ArcGISCommand.TableHeaderFixed.EntityHandle.ToString(), dbObj.Handle.ToString());
+                        ((IDictionary<string, object>)attDyncObj).Add(ArcGISCommand.TableHeaderFixed.EntityType.ToString(), dbObj.GetRXClass().DxfName);
 
                         // An object without an extension dictionary or an ESRI_ATTRIBUTES entry
                         // still gets a record, holding only its handle and type.
-                        if (obj2.ExtensionDictionary != ObjectId.Null)
+                        if (dbObj.ExtensionDictionary != ObjectId.Null)
                         {
-                            DBDictionary dataDict = trans.GetObject(obj2.ExtensionDictionary, OpenMode.ForRead) as DBDictionary;
+                            DBDictionary dataDict = trans.GetObject(dbObj.ExtensionDictionary, OpenMode.ForRead) as DBDictionary;
                             if (dataDict.Contains(ArcGISCommand.ArcGISDicKey.ESRI_ATTRIBUTES.ToString()))
                             {
                                 DBDictionary attDic = trans.GetObject((ObjectId)dataDict[ArcGISCommand.ArcGISDicKey.ESRI_ATTRIBUTES.ToString()], OpenMode.ForRead) as DBDictionary;
@@ -233,9 +233,9 @@ namespace ArcGIS.Forms
                                     // For polylines the "layer" attribute reflects the entity's
                                     // current layer, not the stored value. Every other attribute
                                     // takes the first value of its Xrecord.
-                                    if (entry.Key.ToLower() == "layer" && obj2 is Polyline)
+                                    if (entry.Key.ToLower() == "layer" && dbObj is Polyline)
                                     {
-                                        ((IDictionary<string, object>)attDyncObj).Add(entry.Key, (obj2 as Polyline).Layer);
+                                        ((IDictionary<string, object>)attDyncObj).Add(entry.Key, (dbObj as Polyline).Layer);
                                     }
                                     else
                                     {

@@ -263,7 +263,7 @@ namespace ArcGIS.Forms
                     filteredCrdnList = ArcGISCommand.ProjectedCoordinate;
                     break;
                 case 2:
-                    filteredCrdnList = ArcGISCommand.GeograpicCoordinate;
+                    filteredCrdnList = ArcGISCommand.GeographicCoordinate;
                     break;
             }
 

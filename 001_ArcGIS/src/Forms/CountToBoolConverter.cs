@@ -11,7 +11,7 @@ namespace ArcGIS.Forms
             // Returns true when value >= parameter. For example, count 3 with "1" gives true, and
             // 0 with "1" gives false. Value must be a boxed int and the parameter must parse as an
             // int, or this throws.
-            return (int)value - int.Parse(parameter.ToString()) < 0 ? false : true;
+            return (int)value - int.Parse(parameter.ToString()) >= 0;
         }
         #region IValueConverter 成员
 

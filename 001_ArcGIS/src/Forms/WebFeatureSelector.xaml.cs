@@ -34,8 +34,8 @@ namespace ArcGIS.Forms
             Resources.MergedDictionaries.Add(RxEntryPoint<ArcGISLocalSetting>.lanSetting.TransTable);
             // The current document must already have an entry in ArcGISInfoDic, because indexing
             // throws for a missing key.
-            var mapsd = ArcGISCommand.ArcGISInfoDic[CadDocument.FullPath].WebFeatureLayers.Values.ToList();
-            cmb_WebFeatureLst.ItemsSource = mapsd;
+            var webFeatureList = ArcGISCommand.ArcGISInfoDic[CadDocument.FullPath].WebFeatureLayers.Values.ToList();
+            cmb_WebFeatureLst.ItemsSource = webFeatureList;
             cmb_WebFeatureLst.SelectedItem = webFeature;
             // A table passed in is used as it is, so later layer switches in the list load into
             // the caller's table as well.

@@ -27,10 +27,10 @@ namespace ArcGIS.TransientHelper
             int width = bmp.Width;
             uint height = (uint) bmp.Height;
             // 100 x 50 x 4 = 20000 bytes.
-            long num4 = (width * height) * ((long) bytesPerPixel);
+            long lBufferSize = width * height * bytesPerPixel;
             // Unmanaged buffer passed to ImageBGRA32; it is not freed here.
-            IntPtr ptr = Marshal.AllocHGlobal((int) num4);
-            Buffer.MemoryCopy((void*) bmapData.Scan0, (void*) ptr, num4, num4);
+            IntPtr ptr = Marshal.AllocHGlobal((int) lBufferSize);
+            Buffer.MemoryCopy((void*) bmapData.Scan0, (void*) ptr, lBufferSize, lBufferSize);
             img = new ImageBGRA32((uint) width, height, ptr);
             bmp.UnlockBits(bmapData);
             bmp.RotateFlip(RotateFlipType.Rotate180FlipX);
@@ -78,13 +78,13 @@ namespace ArcGIS.TransientHelper
             {
                 transparency = 50;
             }
-            byte num = Convert.ToByte((double) ((((double) (100 - transparency)) / 100.0) * 255.0));
+            byte alpha = Convert.ToByte((100 - transparency) / 100.0 * 255.0);
             // Alpha 0 becomes 1, so the capping never turns an image fully invisible.
-            if (num == 0)
+            if (alpha == 0)
             {
                 return 1;
             }
-            return num;
+            return alpha;
         }
     }
 }

@@ -38,7 +38,7 @@ namespace ArcGIS.TransientHelper
             this.InsertPosition = new Point3d(bBox.XMin, bBox.YMin, 0.0);
             this.ImageWidth = bBox.Width;
             this.ImageHeight = bBox.Height;
-            this.Alpha = Convert.ToInt32(alpha);
+            this.Alpha = alpha;
             RxUtils.GsDrawTransientImage(szGuid, this.ImagePath, this.InsertPosition, this.ImageWidth, this.ImageHeight, this.Alpha, iVpNum, bFirstDraw);
         }
     }

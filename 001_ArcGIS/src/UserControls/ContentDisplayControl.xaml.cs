@@ -236,7 +236,7 @@ namespace ArcGIS.UserControls
         {
             // Database-object-modified handling is turned off before the locks change. Nothing
             // shown here turns it back on.
-            ArcGISCommand.IsRegistDBObjectModifiedEvent(false);
+            ArcGISCommand.RegisterDBObjectModifiedEvent(false);
             var item = sender as System.Windows.Controls.MenuItem;
             foreach (var rootNode in this.viewModel.WebFeatureNodeList)
             {

@@ -562,7 +562,7 @@ namespace ArcGIS.UserControls
 
             if (!(selectedNode.WrappedContent is WebFeatureLayerInfo)) return;
 
-            ArcGISCommand.IsRegistDBObjectModifiedEvent(false);
+            ArcGISCommand.RegisterDBObjectModifiedEvent(false);
 
             // A top-level node pushes its lock state down to all of its children before the
             // drawing is updated.
@@ -618,7 +618,7 @@ namespace ArcGIS.UserControls
         public void ChangeWebFeatureLeafLockStatusCb_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             if (!(e.Parameter is Node selectedNode)) return;
-            ArcGISCommand.IsRegistDBObjectModifiedEvent(false);
+            ArcGISCommand.RegisterDBObjectModifiedEvent(false);
             ArcGISCommand.WebFeatureLayerLockStatusControl(false, selectedNode.IsLocked, selectedNode.NodeName);
             if (!string.IsNullOrEmpty(selectedNode.FatherNodeName))//如果是子图层
             {

@@ -45,7 +45,7 @@ namespace ArcGIS.UserControls
             if (string.IsNullOrEmpty(this.txt_searchContent.Text))
             {
                 this.lst_results.ItemsSource = null;
-                this.lbl_resultFounded.Content = "0";
+                this.lbl_resultFound.Content = "0";
                 return;
             }
 
@@ -74,13 +74,13 @@ namespace ArcGIS.UserControls
             if (result.StatusCode != System.Net.HttpStatusCode.OK)
             {
                 this.lst_results.ItemsSource = null;
-                this.lbl_resultFounded.Content = "0";
+                this.lbl_resultFound.Content = "0";
                 return;
             }
 
             LocationServices locationServices = Newtonsoft.Json.JsonConvert.DeserializeObject<LocationServices>(result.Body);
             this.lst_results.ItemsSource = locationServices.ResultsList;
-            this.lbl_resultFounded.Content = locationServices.ResultsList.Count;
+            this.lbl_resultFound.Content = locationServices.ResultsList.Count;
         }
 
         private void Btn_clearMarker_Click(object sender, RoutedEventArgs e)

@@ -114,12 +114,12 @@ namespace ArcGIS.UserControls
                 node.isSelected = mapDetail.Visible;//是否可见
                 node.IsSupportIdentify = mapDetail.IsSupportIdentify;
                 //向子节点集合添加内容
-                foreach (JsonSubLayers subIlayer in mapDetail.SubLayers)
+                foreach (JsonSubLayers subLayer in mapDetail.SubLayers)
                 {
                     // Children carry the parent's name in FatherNodeName; top-level nodes keep the
                     // default "".
                     Node mapNode = new Node(node.NodeName);
-                    mapNode.NodeName = subIlayer.Name;//名称
+                    mapNode.NodeName = subLayer.Name;//名称
                     node.Nodes.Add(mapNode);
                 }
                 mapNodeList.Add(node);
@@ -130,7 +130,7 @@ namespace ArcGIS.UserControls
         {
             webFeatureInfoList.ForEach(webFeatureInfo =>
             {
-                bool bIslock = true;
+                bool bIsLock = true;
                 Node node = new Node();
                 node.NodeName = webFeatureInfo.ServiceFullName;
                 node.WrappedContent = webFeatureInfo;
@@ -139,21 +139,21 @@ namespace ArcGIS.UserControls
                 {
                     // For service "Roads" and subtype "Bridge" this gives "ESRI_Roads_Bridge".
                     string szLayerName = string.Format("ESRI_{0}_{1}", webFeatureInfo.ServiceFullName, key);
-                    Node fetureNode = new Node(node.NodeName);
-                    fetureNode.NodeName = key;//子节点名称
+                    Node featureNode = new Node(node.NodeName);
+                    featureNode.NodeName = key;//子节点名称
                     //子节点图层是否被锁定
-                    fetureNode.IsLocked = ArcGISCommand.GetLayerLockStatus(szLayerName);
-                    if (fetureNode.IsLocked == false)
-                        bIslock = false;
+                    featureNode.IsLocked = ArcGISCommand.GetLayerLockStatus(szLayerName);
+                    if (featureNode.IsLocked == false)
+                        bIsLock = false;
 
-                    node.Nodes.Add(fetureNode);
+                    node.Nodes.Add(featureNode);
                 }
                 // A service with no subtypes is looked up by its own layer name, e.g. "Roads"
                 // gives "ESRI_Roads".
                 if (webFeatureInfo.ESRI_Subtypes.Count == 0)
                     node.IsLocked = ArcGISCommand.GetLayerLockStatus(string.Format("ESRI_{0}", webFeatureInfo.ServiceFullName));
                 else//主节点是否锁定，由子节点的锁定状态决定，若子节点都锁定，那么主节点的锁定状态为true
-                    node.IsLocked = bIslock;
+                    node.IsLocked = bIsLock;
                 webFeatureNodeList.Add(node);//将node加入到webFeatureNodeList节点集合中 
             });
         }

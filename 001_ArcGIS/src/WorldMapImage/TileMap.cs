@@ -52,17 +52,17 @@ namespace ArcGIS.WorldMapImage
             }
             // Order is xmin,ymin,xmax,ymax, for example "0,0,100,50".
             property.BBox = $"{boundingBox.XMin},{boundingBox.YMin},{boundingBox.XMax},{boundingBox.YMax}";
-            if (ArcGISCommand.ArcGISInfoDic.Keys.Contains<string>(CADFramework.CadDocument.FullPath))
+            if (ArcGISCommand.ArcGISInfoDic.Keys.Contains(CADFramework.CadDocument.FullPath))
             {
-                property.BBoxSR = CoordinateHelper.GetJsonCoordiante(ArcGISCommand.ArcGISInfoDic[CADFramework.CadDocument.FullPath].CoordinateSystem, true);
+                property.BBoxSR = CoordinateHelper.GetJsonCoordinate(ArcGISCommand.ArcGISInfoDic[CADFramework.CadDocument.FullPath].CoordinateSystem, true);
             }
             // With no document coordinate system, falls back to WKID 3857.
             if (string.IsNullOrEmpty(property.BBoxSR))
             {
-                property.BBoxSR = CoordinateHelper.GetJsonCoordiante(ArcGISCommand.ProjectedCoordinate.Find(coord => coord.WKID == 3857), false);
+                property.BBoxSR = CoordinateHelper.GetJsonCoordinate(ArcGISCommand.ProjectedCoordinate.Find(coord => coord.WKID == 3857), false);
             }
-            int[] numArray = CadHelper.GetImgPropFromBounding(boundingBox);
-            property.Size = $"{numArray[0]},{numArray[1]}";
+            int[] iImgSize = CadHelper.GetImgPropFromBounding(boundingBox);
+            property.Size = $"{iImgSize[0]},{iImgSize[1]}";
             // Image and bbox use the same reference, so the picture lines up with the requested
             // bounds.
             property.ImageSR = property.BBoxSR;
@@ -86,8 +86,8 @@ namespace ArcGIS.WorldMapImage
                     {
                         return;
                     }
-                    JObject obj2 = JObject.Parse(hResponseRst.Body);
-                    szDownloadUrl = (string) obj2["href"];
+                    JObject jResponse = JObject.Parse(hResponseRst.Body);
+                    szDownloadUrl = (string) jResponse["href"];
                     // Drawing goes ahead only once the image file has been downloaded; a failed
                     // request, an empty body or an empty href leave IsUpdateImage false.
                     if (string.IsNullOrEmpty(szDownloadUrl))
@@ -113,7 +113,7 @@ namespace ArcGIS.WorldMapImage
                     bFirstDraw = true;
                 }
                 byte transparency = ImageHelper.CadTransparencyToImageTransparency(this.MapTransparency);
-                this.m_TransientImage.UpdateImage(this.MapGUID, szImagePath, (int) this.ViewportNumber, transparency, boundingBox, bFirstDraw);
+                this.m_TransientImage.UpdateImage(this.MapGUID, szImagePath, this.ViewportNumber, transparency, boundingBox, bFirstDraw);
                 CADFramework.Cad.Editor.UpdateScreen();
                 // Recorded only after a successful draw, so a failed one is retried on the next
                 // call.
