@@ -22,7 +22,7 @@ namespace ArcGIS.Tests
     /// <summary>
     /// The parts the plug-in's commands rest on, each against a new drawing open in the CAD stand-in.
     /// </summary>
-    public class CadJobTests : IDisposable
+    public class CadTests : IDisposable
     {
         private readonly Document m_Doc = Application.DocumentManager.Open(NewDrawingPath());
 
