@@ -2862,8 +2862,7 @@ namespace ArcGIS
         {
             // 得到 BoundingBox
             // The box starts at the first entity's extents, so the origin is not taken in.
-            Extents3d geoExtent = new Extents3d();
-            bool bHasExtents = false;
+            Extents3d? geoExtent = null;
             using (Transaction trans = Cad.StartTransaction)
             {
                 objLst.ForEach(objArray =>
@@ -2873,10 +2872,7 @@ namespace ArcGIS
                     {
                         if (string.IsNullOrEmpty(subLayerName) || (dbObj as Entity).Layer.Equals(subLayerName))
                         {
-                            if (!bHasExtents)
-                                geoExtent = (dbObj as Entity).GeometricExtents;
-                            bHasExtents = true;
-                            geoExtent.AddExtents((dbObj as Entity).GeometricExtents);
+                            geoExtent = geoExtent.Union((dbObj as Entity).GeometricExtents);
                         }
                     }
                     if (dbObj is Group)
@@ -2888,10 +2884,7 @@ namespace ArcGIS
                             {
                                 if (string.IsNullOrEmpty(subLayerName) || ent.Layer.Equals(subLayerName))
                                 {
-                                    if (!bHasExtents)
-                                        geoExtent = ent.GeometricExtents;
-                                    bHasExtents = true;
-                                    geoExtent.AddExtents(ent.GeometricExtents);
+                                    geoExtent = geoExtent.Union(ent.GeometricExtents);
                                 }
                             }
                         }
@@ -2901,8 +2894,9 @@ namespace ArcGIS
             }
             // An empty id list leaves the extents at their default, which is then passed straight
             // to the zoom.
-            CadHelper.ZoomToView(new BoundingBox(geoExtent.MinPoint.X, geoExtent.MinPoint.Y,
-                geoExtent.MaxPoint.X, geoExtent.MaxPoint.Y));
+            Extents3d zoomExtent = geoExtent.GetValueOrDefault();
+            CadHelper.ZoomToView(new BoundingBox(zoomExtent.MinPoint.X, zoomExtent.MinPoint.Y,
+                zoomExtent.MaxPoint.X, zoomExtent.MaxPoint.Y));
         }
 
         #endregion

@@ -1,6 +1,7 @@
 using ArcGIS.WorldMapImage;
 using CADFramework;
 using CADFramework.Common;
+using Gssoft.Gscad.DatabaseServices;
 using Gssoft.Gscad.EditorInput;
 using System;
 using System.Collections.Generic;
@@ -173,6 +174,19 @@ namespace ArcGIS.Common
             mapLayerInfo.MapLayerList.ForEach(layer => jMapImgDetail.SubLayers.Add(new JsonSubLayers { Name = layer.Name, ServiceId = layer.ID, Visible = true }));
 
             return jMapImgDetail;
+        }
+
+        /// <summary>
+        /// The box widened to take extents in. A box not started yet becomes extents itself, so
+        /// the origin is not taken in.
+        /// </summary>
+        public static Extents3d Union(this Extents3d? box, Extents3d extents)
+        {
+            if (box == null)
+                return extents;
+            Extents3d union = box.Value;
+            union.AddExtents(extents);
+            return union;
         }
 
         public static bool IsEquals(this CADFramework.Common.BoundingBox bBox, CADFramework.Common.BoundingBox target)

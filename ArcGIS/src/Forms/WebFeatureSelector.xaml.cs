@@ -245,8 +245,7 @@ namespace ArcGIS.Forms
                     Cad.Editor.SetImpliedSelection(Array.Empty<ObjectId>());
                     return;
                 }
-                var extents = new Extents3d();
-                bool bHasExtents = false;
+                Extents3d? extents = null;
                 using (var tr = Cad.StartTransaction)
                 {
                     foreach (var id in selObjIdList)
@@ -255,16 +254,14 @@ namespace ArcGIS.Forms
                         // starts at the first entity's, so the origin is not taken in.
                         if (tr.GetObject(id, OpenMode.ForRead) is Entity ent && !ent.IsNull)
                         {
-                            if (!bHasExtents)
-                                extents = ent.GeometricExtents;
-                            bHasExtents = true;
-                            extents.AddExtents(ent.GeometricExtents);
+                            extents = extents.Union(ent.GeometricExtents);
                         }
                     }
 
                     tr.Commit();
                 }
-                CadHelper.ZoomToView(new BoundingBox(extents.MinPoint.X, extents.MinPoint.Y, extents.MaxPoint.X, extents.MaxPoint.Y));
+                Extents3d zoomExtents = extents.GetValueOrDefault();
+                CadHelper.ZoomToView(new BoundingBox(zoomExtents.MinPoint.X, zoomExtents.MinPoint.Y, zoomExtents.MaxPoint.X, zoomExtents.MaxPoint.Y));
                 Cad.Editor.SetImpliedSelection(selObjIdList.ToArray());
             }
             catch (Exception) { }

@@ -352,8 +352,7 @@ namespace ArcGIS.UserControls
             // Layers without a FullExtent are skipped. The others are merged at Z=0 into one box
             // for the zoom; the box starts at the first of them, so the origin is not taken in,
             // and with none the view stays as it is.
-            Extents3d allExtents = new Extents3d();
-            bool bHasExtents = false;
+            Extents3d? allExtents = null;
             foreach (var node in mapNodeList)
             {
                 if (node.WrappedContent is JsonMapImageDetail mapDetail 
@@ -361,15 +360,12 @@ namespace ArcGIS.UserControls
                 {
                     BoundingBox mapBox = mapDetail.FullExtent;
                     Extents3d extents3d = new Extents3d(new Point3d(mapBox.XMin, mapBox.YMin, 0),new Point3d(mapBox.XMax, mapBox.YMax, 0));
-                    if (!bHasExtents)
-                        allExtents = extents3d;
-                    bHasExtents = true;
-                    allExtents.AddExtents(extents3d);
+                    allExtents = allExtents.Union(extents3d);
                 }
             }
 
-            if (bHasExtents)
-                CadHelper.ZoomToView(new BoundingBox(allExtents.MinPoint.X, allExtents.MinPoint.Y, allExtents.MaxPoint.X, allExtents.MaxPoint.Y));
+            if (allExtents is Extents3d zoomExtents)
+                CadHelper.ZoomToView(new BoundingBox(zoomExtents.MinPoint.X, zoomExtents.MinPoint.Y, zoomExtents.MaxPoint.X, zoomExtents.MaxPoint.Y));
             e.Handled = true;
         }
 
