@@ -82,13 +82,9 @@ namespace Setup
                     {
                         foreach (RegDetails ComReg in regDetailList)
                         {
-                            // A new path is added; for a path already present, the entry is added
-                            // only when no entry there has the same text.
-                            if (comGroup.ComReg.Where(x => x.Path == ComReg.Path).ToList().Count == 0)
-                            {
-                               regNeed2Add.Add(ComReg);
-                            }
-                            else if (comGroup.ComReg.Where(x => x.Path == ComReg.Path && x.Text == ComReg.Text).ToList().Count == 0)
+                            // An entry is added unless one with the same path and text is there:
+                            // a new path is added, and a known path gets a new text.
+                            if (comGroup.ComReg.Where(x => x.Path == ComReg.Path && x.Text == ComReg.Text).ToList().Count == 0)
                             {
                                 regNeed2Add.Add(ComReg);
                             }
@@ -111,11 +107,7 @@ namespace Setup
             }
             foreach (RegDetails addinsReg in addinsRegList)
             {
-                if (insXml.AddinsReg.Where(x=>x.Path==addinsReg.Path).ToList().Count == 0)
-                {
-                    regNeed2Add.Add(addinsReg);
-                }
-                else if (insXml.AddinsReg.Where(x => x.Path == addinsReg.Path&&x.Text==addinsReg.Text).ToList().Count == 0)
+                if (insXml.AddinsReg.Where(x => x.Path == addinsReg.Path&&x.Text==addinsReg.Text).ToList().Count == 0)
                 {
                     regNeed2Add.Add(addinsReg);
                 }
