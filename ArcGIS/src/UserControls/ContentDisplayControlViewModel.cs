@@ -174,12 +174,12 @@ namespace ArcGIS.UserControls
             // viewport has been handled.
             if (toVisible)
             {
-                foreach (int num in ArcGIS.Common.CadHelper.GetAllViewportNumber())
+                foreach (int vpNum in ArcGIS.Common.CadHelper.GetAllViewportNumber())
                 {
-                    if (jsonMapImageDetail.TileMapDic.Keys.Contains(num))
+                    if (jsonMapImageDetail.TileMapDic.Keys.Contains(vpNum))
                     {
-                        jsonMapImageDetail.TileMapDic[num].Abort = false;
-                        jsonMapImageDetail.TileMapDic[num]?.DrawTransientImageAsync(true);
+                        jsonMapImageDetail.TileMapDic[vpNum].Abort = false;
+                        jsonMapImageDetail.TileMapDic[vpNum]?.DrawTransientImageAsync(true);
                     }
                 }
 
@@ -187,12 +187,12 @@ namespace ArcGIS.UserControls
             }
             else
             {
-                foreach (int num in ArcGIS.Common.CadHelper.GetAllViewportNumber())
+                foreach (int vpNum in ArcGIS.Common.CadHelper.GetAllViewportNumber())
                 {
-                    if (jsonMapImageDetail.TileMapDic.Keys.Contains(num))
+                    if (jsonMapImageDetail.TileMapDic.Keys.Contains(vpNum))
                     {
-                        jsonMapImageDetail.TileMapDic[num].Abort = true;
-                        jsonMapImageDetail.TileMapDic[num].EraseTransient();
+                        jsonMapImageDetail.TileMapDic[vpNum].Abort = true;
+                        jsonMapImageDetail.TileMapDic[vpNum].EraseTransient();
                     }
                 }
 
@@ -399,21 +399,21 @@ namespace ArcGIS.UserControls
                 MapNodeList.Insert(0, selectedNode);
                 if (mapDetail.Visible)
                 {
-                    foreach (int num in ArcGIS.Common.CadHelper.GetAllViewportNumber())
+                    foreach (int vpNum in ArcGIS.Common.CadHelper.GetAllViewportNumber())
                     {
-                        if (mapDetail.TileMapDic.Keys.Contains(num))
+                        if (mapDetail.TileMapDic.Keys.Contains(vpNum))
                         {
-                            mapDetail.TileMapDic[num].Abort = true;
-                            mapDetail.TileMapDic[num].EraseTransient();
+                            mapDetail.TileMapDic[vpNum].Abort = true;
+                            mapDetail.TileMapDic[vpNum].EraseTransient();
                         }
                     }
 
-                    foreach (int num in ArcGIS.Common.CadHelper.GetAllViewportNumber())
+                    foreach (int vpNum in ArcGIS.Common.CadHelper.GetAllViewportNumber())
                     {
-                        if (mapDetail.TileMapDic.Keys.Contains(num))
+                        if (mapDetail.TileMapDic.Keys.Contains(vpNum))
                         {
-                            mapDetail.TileMapDic[num].Abort = false;
-                            mapDetail.TileMapDic[num]?.DrawTransientImageAsync(true);
+                            mapDetail.TileMapDic[vpNum].Abort = false;
+                            mapDetail.TileMapDic[vpNum]?.DrawTransientImageAsync(true);
                         }
                     }
 
