@@ -5,6 +5,7 @@ using ArcGIS.WorldMapImage;
 using CADFramework;
 using CADFramework.Common;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Windows;
@@ -83,9 +84,15 @@ namespace ArcGIS.UserControls
             this.lbl_resultFound.Content = locationServices.ResultsList.Count;
         }
 
+        /// <summary>
+        /// The current drawing's marker list, or null while the drawing has no entry or no list.
+        /// </summary>
+        private List<TransientLocationMarker> CurrentMarkersList =>
+            ArcGISCommand.ArcGISInfoDic.TryGetValue(CadDocument.FullPath, out ArcGISInformation info) ? info.LocationMarkersList : null;
+
         private void Btn_clearMarker_Click(object sender, RoutedEventArgs e)
         {
-            if (!ArcGISCommand.ArcGISInfoDic.Keys.Contains(CadDocument.FullPath) || ArcGISCommand.ArcGISInfoDic[CadDocument.FullPath].LocationMarkersList == null)
+            if (CurrentMarkersList == null)
             {
                 return;
             }
@@ -111,7 +118,7 @@ namespace ArcGIS.UserControls
             }
             // A marker that cannot be recorded is not drawn either, as Clear Markers could never
             // erase it.
-            if (!ArcGISCommand.ArcGISInfoDic.Keys.Contains(CadDocument.FullPath) || ArcGISCommand.ArcGISInfoDic[CadDocument.FullPath].LocationMarkersList == null)
+            if (CurrentMarkersList == null)
             {
                 return;
             }
