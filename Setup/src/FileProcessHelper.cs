@@ -141,11 +141,12 @@ namespace Setup
                     FileStream fiSrc = fi.OpenRead();
                     // The entry is recorded before the destination is created, so rollback also
                     // covers a partly written file.
+                    bool bExist = File.Exists(dic[srcPath]);
                     DoneFileInfo doneFile = new DoneFileInfo()
                     {
                         FilePath = dic[srcPath],
-                        FileState = (File.Exists(dic[srcPath]) ? ENUM_FileState.Replace : ENUM_FileState.Create),
-                        OldContent = (File.Exists(dic[srcPath]) ? File.ReadAllBytes(dic[srcPath]) : null),
+                        FileState = (bExist ? ENUM_FileState.Replace : ENUM_FileState.Create),
+                        OldContent = (bExist ? File.ReadAllBytes(dic[srcPath]) : null),
                         IsDone = false,
                         CanGo = true,
                     };

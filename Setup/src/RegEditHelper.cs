@@ -150,7 +150,8 @@ namespace Setup
                         case KeyBehavior.CreatePermanently:
                             {
                                 bool bIsNew = !IsRegExists(szPath, false, out regRootKeyEntry);
-                                exist = IsRegExists(szPath, true, out regRootKeyEntry);
+                                // A key that is there is not opened again; a missing one is created.
+                                exist = !bIsNew || IsRegExists(szPath, true, out regRootKeyEntry);
                                 if (exist == true && bIsNew)
                                 {
                                     // Only a key created here is recorded, with an empty name, which
