@@ -92,7 +92,6 @@ namespace ArcGIS.WorldMapImage
                     // request, an empty body or an empty href leave IsUpdateImage false.
                     if (string.IsNullOrEmpty(szDownloadUrl))
                     {
-                        IsUpdateImage = false;
                         return;
                     }
                     IsUpdateImage = NetHelper.DownloadFile(szDownloadUrl, szImagePath);
